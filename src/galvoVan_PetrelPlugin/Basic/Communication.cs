@@ -5,7 +5,7 @@ namespace galvoVan
     using System.Net.Sockets;
     using System.Collections.Generic;
 
-    using Utils;
+    using static galvoVan.Utils;
 
     internal class NetworkRequestPacket
     {

@@ -20,7 +20,7 @@ namespace galvoVan
     using Slb.Ocean.Petrel.DomainObject.Seismic.Prestack;
     using Slb.Ocean.Petrel.UI.Controls.Forms;
 
-    using Utils;
+    using static galvoVan.Utils;
 
     [ModuleAppearanceAttribute(typeof(ModuleAppearance))]
     public class Module : IModule

@@ -5,10 +5,10 @@ namespace galvoVan {
     using Slb.Ocean.Petrel;
     using Slb.Ocean.Petrel.DomainObject;
     using Slb.Ocean.Petrel.UI;
-    using BaseDataAccess;
+    using static galvoVan.Utils;
     using Slb.Ocean.Petrel.DomainObject.Seismic;
-    using Utils = Utils.Basic;
-    using Utils30 = Utils.Basic30;
+    using Utils = galvoVan.Utils;
+    using Utils30 = galvoVan.Utils;
     using StringComparison = System.StringComparison;
 
     class NetworkCommPackage : DataAccessWorkPackage {

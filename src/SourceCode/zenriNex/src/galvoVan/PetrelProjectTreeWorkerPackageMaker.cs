@@ -2,7 +2,7 @@ namespace galvoVan {
     using Slb.Ocean.Petrel.DomainObject;
     using Slb.Ocean.Petrel;
     using Slb.Ocean.Petrel.UI;
-    using BaseDataAccess;
+    using static galvoVan.Utils;
     using Slb.Ocean.Petrel.DomainObject.Seismic;
 
     class PetrelProjectTreeWorkerPackageMaker : DataAccessWorkPackageMaker {

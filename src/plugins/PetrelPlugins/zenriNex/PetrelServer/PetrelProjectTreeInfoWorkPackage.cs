@@ -17,8 +17,8 @@ using Slb.Ocean.Petrel.Seismic;
 using Slb.Ocean.Petrel.Well;
 using Slb.Ocean.Units;
 
-using Utils = zenriNex.Utils;
-using ODUtils = alroRioCommLib.Utils;
+using Utils = galvoVan.Utils;
+using ODUtils = galvoVan.Utils;
 
  using System;
  using Slb.Ocean.Geometry;

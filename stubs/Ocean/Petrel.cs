@@ -1,0 +1,229 @@
+// Stand-in for Petrel's Ocean API (Slb.Ocean.Petrel and its UI, commands, domain objects' project, collections,
+// domains, templates and units): Petrel is a host program that is not rebuilt here. It holds one project in memory.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Slb.Ocean.Core;
+using Slb.Ocean.Units;
+using Slb.Ocean.Coordinates;
+using Slb.Ocean.Petrel.DomainObject;
+using Slb.Ocean.Petrel.DomainObject.Basics;
+using Slb.Ocean.Petrel.UI;
+
+namespace Slb.Ocean.Petrel
+{
+	public static class PetrelProject
+	{
+		public static Project PrimaryProject { get; private set; }
+		public static bool IsPrimaryProjectOpen => PrimaryProject != null;
+		public static SelectionSet Inputs { get; private set; } = new SelectionSet();
+		public static SelectionSet ActiveTree { get; private set; } = new SelectionSet();
+		public static WellKnownTemplates WellKnownTemplates { get; } = new WellKnownTemplates();
+
+		// What Petrel does when the user opens a project.
+		public static Project open( string name )
+		{
+			PrimaryProject = new Project( name );
+			Inputs = new SelectionSet();
+			ActiveTree = new SelectionSet();
+			return PrimaryProject;
+		}
+		public static void close() { PrimaryProject = null; }
+	}
+
+	public static class PetrelLogger
+	{
+		public static event Action<string> Logged = delegate {};
+		static void log( string kind, string msg ) { Console.WriteLine( kind + msg ); Logged( kind + msg ); }
+		public static void Info( string msg ) { log( "[Info] ", msg ); }
+		public static void Error( string msg ) { log( "[Error] ", msg ); }
+		public static void InfoBox( string msg ) { log( "[InfoBox] ", msg ); }
+		public static void ErrorBox( string msg ) { log( "[ErrorBox] ", msg ); }
+		public static void WarnBox( string msg ) { log( "[WarnBox] ", msg ); }
+	}
+
+	public static class PetrelSystem
+	{
+		public static Commands.CommandManager CommandManager { get; } = new Commands.CommandManager();
+		public static ConfigurationService ConfigurationService { get; } = new ConfigurationService();
+		public static TemplateService TemplateService { get; } = new TemplateService();
+	}
+
+	public class ConfigurationService
+	{
+		public List<string> Configurations { get; } = new List<string>();
+		public void AddConfiguration( string xml )
+		{
+			System.Xml.Linq.XDocument.Parse( xml ); // Petrel refuses a configuration that is no XML
+			Configurations.Add( xml );
+		}
+	}
+
+	public static class PetrelUnitSystem
+	{
+		public static IUnit GetDisplayUnit( IUnitMeasurement um ) { return um as IUnit; }
+		public static IUnit GetDisplayUnit( Template templ ) { return templ?.UnitMeasurement as IUnit; }
+		public static Template FindTemplateForDomain( Domain dom ) { return new Template( dom.ToString(), TemplateType.Unknown, dom.UnitMeasurement ); }
+	}
+}
+
+namespace Slb.Ocean.Petrel.Contexts
+{
+	public class Context { }
+}
+
+namespace Slb.Ocean.Petrel.Commands
+{
+	public abstract class SimpleCommandHandler
+	{
+		public abstract bool CanExecute( Contexts.Context context );
+		public abstract void Execute( Contexts.Context context );
+	}
+
+	public class CommandManager
+	{
+		public Dictionary<string,SimpleCommandHandler> Commands { get; } = new Dictionary<string,SimpleCommandHandler>();
+		public void CreateCommand( string id, SimpleCommandHandler handler )
+		{
+			if ( Commands.ContainsKey(id) ) throw new ArgumentException( "Command already exists: " + id );
+			Commands.Add( id, handler );
+		}
+	}
+}
+
+namespace Slb.Ocean.Petrel.UI
+{
+	public interface ISelectionSet
+	{
+		IEnumerable Selected { get; }
+	}
+
+	public class SelectionSet : ISelectionSet
+	{
+		readonly List<object> sel_ = new List<object>();
+		public IEnumerable Selected => sel_;
+		public IEnumerable<T> GetSelected<T>() { return sel_.OfType<T>().ToList(); }
+		public void select( object obj ) { sel_.Add( obj ); }
+	}
+}
+
+namespace Slb.Ocean.Coordinates
+{
+	public interface ICoordinateReferenceSystem
+	{
+		string Name { get; }
+		string WellKnownText { get; }
+		IUnit NativeSurfaceUnit { get; }
+	}
+
+	public class CoordinateReferenceSystem : ICoordinateReferenceSystem
+	{
+		public CoordinateReferenceSystem( string name, string wkt, IUnit unit ) { Name = name; WellKnownText = wkt; NativeSurfaceUnit = unit; }
+		public string Name { get; }
+		public string WellKnownText { get; }
+		public IUnit NativeSurfaceUnit { get; }
+		public override string ToString() { return Name; }
+	}
+}
+
+namespace Slb.Ocean.Petrel.DomainObject.Basics
+{
+	public enum TemplateType { Unknown = 0, Elevation = 1, Time = 2, Distance = 3, Velocity = 4, Seismic = 5, Porosity = 6, Density = 7, TimeOneWay = 8, GammaRay = 9, Sonic = 10, Resistivity = 11, Impedance = 12, Discrete = 13 }
+}
+
+namespace Slb.Ocean.Petrel.DomainObject
+{
+	public class Domain
+	{
+		Domain( string name, UnitMeasurement um ) { name_ = name; UnitMeasurement = um; }
+		readonly string name_;
+		public IUnitMeasurement UnitMeasurement { get; }
+		public override string ToString() { return name_; }
+
+		public static readonly Domain ELEVATION_TIME = new Domain( "ELEVATION_TIME", new UnitMeasurement( "Time", "ms" ) );
+		public static readonly Domain ELEVATION_DEPTH = new Domain( "ELEVATION_DEPTH", new UnitMeasurement( "Depth", "m" ) );
+		public static readonly Domain INDEX = new Domain( "INDEX", null );
+		public static readonly Domain X = new Domain( "X", new UnitMeasurement( "Distance", "m" ) );
+		public static readonly Domain Y = new Domain( "Y", new UnitMeasurement( "Distance", "m" ) );
+		public static readonly Domain MD = new Domain( "MD", new UnitMeasurement( "Depth", "m" ) );
+		public static readonly Domain TVD_WRL = new Domain( "TVD_WRL", new UnitMeasurement( "Depth", "m" ) );
+		public static readonly Domain TWT = new Domain( "TWT", new UnitMeasurement( "Time", "ms" ) );
+		public static readonly Domain OWT = new Domain( "OWT", new UnitMeasurement( "Time", "ms" ) );
+	}
+
+	public class Template : StubObject
+	{
+		public Template( string name, TemplateType type, IUnitMeasurement um ) : base( name ) { TemplateType = type; UnitMeasurement = um; }
+		public TemplateType TemplateType { get; }
+		public IUnitMeasurement UnitMeasurement { get; }
+		// Petrel stores values in SI; this converts one into the template's display unit.
+		public Func<double,double> ToDisplay { get; set; } = v => v;
+	}
+
+	public class DictionaryTemplate : StubObject
+	{
+		public DictionaryTemplate( string name, TemplateType type ) : base( name ) { TemplateType = type; }
+		public TemplateType TemplateType { get; }
+	}
+
+	public class TemplateGroup
+	{
+		public Template TimeOneWay { get; } = new Template( "One-way time", TemplateType.TimeOneWay, new UnitMeasurement( "Time", "ms" ) );
+		public Template SeismicDefault { get; } = new Template( "Seismic (default)", TemplateType.Seismic, new UnitMeasurement( "Amplitude", "" ) );
+	}
+
+	public class WellKnownTemplates
+	{
+		public TemplateGroup GeometricalGroup { get; } = new TemplateGroup();
+		public TemplateGroup SeismicColorGroup { get; } = new TemplateGroup();
+	}
+
+	public class TemplateService
+	{
+		// Mnemonic -> template, as the host's catalogue of templates holds them.
+		public Dictionary<string,Template> ByMnemonic { get; } = new Dictionary<string,Template>( StringComparer.OrdinalIgnoreCase );
+		public Template FindTemplateByMnemonics( string mnemonic )
+		{ return mnemonic != null && ByMnemonic.TryGetValue( mnemonic, out Template t ) ? t : null; }
+	}
+
+	// A folder in the project's input tree.
+	public class Collection : StubObject, IEnumerable<IDomainObject>
+	{
+		protected readonly List<IDomainObject> items_ = new List<IDomainObject>();
+		readonly List<Collection> colls_ = new List<Collection>();
+		public Collection( string name ) : base( name ) { }
+		public CollectionCollection Collections => new CollectionCollection( colls_ );
+		public Collection CreateCollection( string name ) { DataManager.checkLocked( this ); return adopt( colls_, new Collection(name) ); }
+		public T add<T>( T obj ) where T : StubObject { obj.Parent = this; items_.Add( obj ); return obj; }
+		public IEnumerator<IDomainObject> GetEnumerator() { return items_.GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return items_.GetEnumerator(); }
+	}
+
+	public class CollectionCollection : IEnumerable<Collection>
+	{
+		readonly List<Collection> colls_;
+		internal CollectionCollection( List<Collection> colls ) { colls_ = colls; }
+		public int Count => colls_.Count;
+		public IEnumerator<Collection> GetEnumerator() { return colls_.GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return colls_.GetEnumerator(); }
+	}
+
+	public class Project : StubObject
+	{
+		readonly List<Collection> colls_ = new List<Collection>();
+		internal Project( string name ) : base( name ) { }
+		public CollectionCollection Collections => new CollectionCollection( colls_ );
+		public Collection CreateCollection( string name ) { DataManager.checkLocked( this ); return adopt( colls_, new Collection(name) ); }
+		public double ReferenceElevationTime { get; set; }
+		public ICoordinateReferenceSystem CoordinateReferenceSystem { get; set; }
+		public ICoordinateReferenceSystem GetCoordinateReferenceSystem() { return CoordinateReferenceSystem; }
+		// Objects of the other domains that hang under the project (seismic root, well root, ...).
+		public Dictionary<Type,object> Roots { get; } = new Dictionary<Type,object>();
+		public T getRoot<T>( Func<T> create ) where T : class
+		{
+			if ( !Roots.TryGetValue( typeof(T), out object r ) ) Roots[typeof(T)] = r = create();
+			return (T)r;
+		}
+	}
+}
