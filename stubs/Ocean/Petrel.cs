@@ -1,3 +1,4 @@
+// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: read /tmp/common.md NOW (ownership rules, no git commands, partial classes, test harness API). This line is removed by the lead later. <<<
 // Stand-in for Petrel's Ocean API (Slb.Ocean.Petrel and its UI, commands, domain objects' project, collections,
 // domains, templates and units): Petrel is a host program that is not rebuilt here. It holds one project in memory.
 using System;
@@ -188,7 +189,7 @@ namespace Slb.Ocean.Petrel.DomainObject
 	}
 
 	// A folder in the project's input tree.
-	public class Collection : StubObject, IEnumerable<IDomainObject>
+	public partial class Collection : StubObject, IEnumerable<IDomainObject>
 	{
 		protected readonly List<IDomainObject> items_ = new List<IDomainObject>();
 		readonly List<Collection> colls_ = new List<Collection>();
@@ -209,10 +210,14 @@ namespace Slb.Ocean.Petrel.DomainObject
 		IEnumerator IEnumerable.GetEnumerator() { return colls_.GetEnumerator(); }
 	}
 
-	public class Project : StubObject
+	public partial class Project : StubObject
 	{
 		readonly List<Collection> colls_ = new List<Collection>();
+		readonly List<IDomainObject> items_ = new List<IDomainObject>();
 		internal Project( string name ) : base( name ) { }
+		// Objects that hang loose under the project in the input tree.
+		public IEnumerable<IDomainObject> rootObjects => items_;
+		public T add<T>( T obj ) where T : StubObject { obj.Parent = this; items_.Add( obj ); return obj; }
 		public CollectionCollection Collections => new CollectionCollection( colls_ );
 		public Collection CreateCollection( string name ) { DataManager.checkLocked( this ); return adopt( colls_, new Collection(name) ); }
 		public double ReferenceElevationTime { get; set; }

@@ -639,4 +639,17 @@ namespace galvoVan
 	}
 
     }
+    internal class Communication
+    {
+	internal const int port_nr = 37841;	// OpendTect connects here, on the loopback
+
+	internal static int portNr()
+	{ return port_nr; }
+    }
+
+    internal class TImeInfo
+    {
+	internal static long milliSeconds
+	{ get { return (long)DateTime.Now.TimeOfDay.TotalMilliseconds; } }
+    }
 }

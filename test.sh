@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Builds everything (native stand-ins, plug-in, Ocean stand-in, example host, tests) and runs all tests under Xvfb.
+set -uo pipefail
+cd "$(dirname "$0")"
+[ -f stubs/native/build.sh ] && { bash stubs/native/build.sh || exit 1; }
+dotnet build -nologo -v q tests/galvoVan.Tests.csproj || exit 1
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/galvoVan.Tests.dll -noshadow -parallel none "$@" | tee /tmp/galvoVan-tests.log
+rc=${PIPESTATUS[0]}
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' /tmp/galvoVan-tests.log | tail -1 |
+	awk '{ printf "%d passed, %d failed\n", $1-$2-$3, $2+$3 }'
+exit $rc
