@@ -26,6 +26,7 @@ namespace Slb.Ocean.Petrel
 		public static Project open( string name )
 		{
 			PrimaryProject = new Project( name );
+			PrimaryProject.CoordinateReferenceSystem = CoordinateReferenceSystem.utm( 31 );
 			Inputs = new SelectionSet();
 			ActiveTree = new SelectionSet();
 			return PrimaryProject;
@@ -125,6 +126,26 @@ namespace Slb.Ocean.Coordinates
 		public string WellKnownText { get; }
 		public IUnit NativeSurfaceUnit { get; }
 		public override string ToString() { return Name; }
+
+		// A real projected system: WGS 84 / UTM zone <zone> (north), in metres.
+		public static CoordinateReferenceSystem utm( int zone )
+		{
+			var cs = ProjNet.CoordinateSystems.ProjectedCoordinateSystem.WGS84_UTM( zone, true );
+			return new CoordinateReferenceSystem( cs.Name, cs.WKT, new UnitMeasurement( "Length", "m" ) );
+		}
+	}
+
+	public static class CoordinateConversion
+	{
+		// X, Y in the given system to longitude (X) and latitude (Y) in WGS 84; Z is kept. Hands on to ProjNET.
+		public static Slb.Ocean.Geometry.Point3 toLongLat( ICoordinateReferenceSystem crs, Slb.Ocean.Geometry.Point3 xyz )
+		{
+			var src = new ProjNet.CoordinateSystems.CoordinateSystemFactory().CreateFromWkt( crs.WellKnownText );
+			var trans = new ProjNet.CoordinateSystems.Transformations.CoordinateTransformationFactory()
+				.CreateFromCoordinateSystems( src, ProjNet.CoordinateSystems.GeographicCoordinateSystem.WGS84 );
+			double[] ll = trans.MathTransform.Transform( new double[] { xyz.X, xyz.Y } );
+			return new Slb.Ocean.Geometry.Point3( ll[0], ll[1], xyz.Z );
+		}
 	}
 }
 
@@ -195,6 +216,7 @@ namespace Slb.Ocean.Petrel.DomainObject
 		readonly List<Collection> colls_ = new List<Collection>();
 		public Collection( string name ) : base( name ) { }
 		public CollectionCollection Collections => new CollectionCollection( colls_ );
+		public int CollectionCount => colls_.Count;
 		public Collection CreateCollection( string name ) { DataManager.checkLocked( this ); return adopt( colls_, new Collection(name) ); }
 		public T add<T>( T obj ) where T : StubObject { obj.Parent = this; items_.Add( obj ); return obj; }
 		public IEnumerator<IDomainObject> GetEnumerator() { return items_.GetEnumerator(); }

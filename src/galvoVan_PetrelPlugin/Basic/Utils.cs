@@ -102,6 +102,22 @@ namespace galvoVan
 	    return ret;
 	}
 
+	// Returns an error message, or null with the longitude (X), latitude (Y) and Z in latlong
+	internal static string getLongLat( Project proj, out Point3 latlong, double x, double y, double z )
+	{
+	    latlong = null;
+	    Slb.Ocean.Coordinates.ICoordinateReferenceSystem crs = proj == null ? null : proj.GetCoordinateReferenceSystem();
+	    if ( crs == null )
+		return "No coordinate reference system defined for the Petrel project";
+
+	    try
+	    { latlong = Slb.Ocean.Coordinates.CoordinateConversion.toLongLat( crs, new Point3(x,y,z) ); }
+	    catch ( Exception e )
+	    { return "Cannot convert to latitude/longitude: " + e.Message; }
+
+	    return null;
+	}
+
 	internal class Num
 	{
 	    internal const float udf = 1e30f;

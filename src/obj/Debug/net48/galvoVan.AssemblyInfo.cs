@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("galvoVan")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+b5ce79ce414138cc8ffb512bb5b43b723d7d2766")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+09e50fbca27824c356e9601db6b5748bb231a87d")]
 [assembly: System.Reflection.AssemblyProductAttribute("galvoVan")]
 [assembly: System.Reflection.AssemblyTitleAttribute("galvoVan")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

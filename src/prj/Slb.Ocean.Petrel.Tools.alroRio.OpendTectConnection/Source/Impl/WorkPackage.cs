@@ -60,7 +60,7 @@ internal abstract class WorkPackage
     }
 
 
-    protected void putPacket( NetworkRequestPacket pkt, bool is_end )
+    protected void putPacket( NetworkRequestPacket pkt, bool is_end=true )
     {
 	if ( is_end )
 	{

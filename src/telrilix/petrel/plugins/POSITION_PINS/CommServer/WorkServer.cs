@@ -294,7 +294,7 @@ internal class WorkServer
     }
 
 
-    internal void sendEndPacket( int reqid, string msg, bool iserr )
+    internal void sendEndPacket( int reqid, string msg, bool iserr=true )
     {
 	if ( !isOK() ) return;
 

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using Slb.Ocean.Petrel;
+using Xunit;
+
+namespace galvoVan
+{
+	[Collection( "Petrel" )]
+	public class ModuleTests
+	{
+		readonly PetrelFixture f_;
+		public ModuleTests( PetrelFixture f ) { f_ = f; }
+
+		static bool listening()
+		{
+			try { using ( new TcpClient( "127.0.0.1", Communication.portNr() ) ) return true; }
+			catch ( SocketException ) { return false; }
+		}
+
+		[Fact]
+		public void loadStartsServerRegistersCommandsAndLogs()
+		{
+			Assert.True( listening() );
+			string[] ids = { "alroRio.CommServer.RunOD", "alroRio.CommServer.Settings", "alroRio.CommServer.Stop",
+					 "alroRio.CommServer.Start", "alroRio.CommServer.RunML" };
+			Assert.Equal( ids.OrderBy( s => s ), PetrelSystem.CommandManager.Commands.Keys.OrderBy( s => s ) );
+			string config = PetrelSystem.ConfigurationService.Configurations.Single();
+			Assert.All( ids, id => Assert.Contains( "\"" + id + "\"", config ) );
+
+			string logged = null;
+			Action<string> onlog = msg => { if ( msg.Contains( "listening on TCP port" ) ) logged = msg; };
+			PetrelLogger.Logged += onlog;
+			f_.onUI( () => { Module.stop(); Module.start(); } );
+			for ( int i=0; i<100 && logged == null; i++ ) System.Threading.Thread.Sleep( 50 );
+			PetrelLogger.Logged -= onlog;
+			Assert.Contains( "[alroRio's Data Access for OpendTect]", logged );
+		}
+
+		[Fact]
+		public void debugLogGoesToFileAndDisintegrateFreesPort()
+		{
+			f_.onUI( () => { Module.logtofile_ = true; Module.stop(); Module.start(); } );
+			try
+			{
+				FileInfo log = new DirectoryInfo( Path.GetTempPath() ).GetFiles( "Petrel_*.log" )
+					.OrderBy( fi => fi.LastWriteTime ).Last();
+				Assert.True( DateTime.Now - log.LastWriteTime < TimeSpan.FromMinutes( 1 ) );
+				using ( var rd = new StreamReader( new FileStream( log.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) ) )
+					Assert.Contains( "listening on TCP port " + Communication.portNr(), rd.ReadToEnd() );
+				f_.onUI( () => new Module().Disintegrate() );
+				Assert.False( listening() );
+			}
+			finally { f_.onUI( () => { Module.logtofile_ = false; Module.start(); } ); }
+		}
+
+		[Fact]
+		public void stopAndStartCommandsFollowOperationalState()
+		{
+			Assert.Equal( "Command not available now: alroRio.CommServer.Start", f_.onUI( () => f_.host_.runCommand( "alroRio.CommServer.Start" ) ) );
+			f_.onUI( () => f_.host_.runCommand( "alroRio.CommServer.Stop" ) );
+			Assert.False( listening() );
+			Assert.Equal( "Command not available now: alroRio.CommServer.Stop", f_.onUI( () => f_.host_.runCommand( "alroRio.CommServer.Stop" ) ) );
+			f_.onUI( () => f_.host_.runCommand( "alroRio.CommServer.Start" ) );
+			Assert.True( listening() );
+		}
+
+		[Fact]
+		public void secondUIConnectionIsRefusedUnlessAllowed()
+		{
+			using ( var od = new OD() )
+			using ( var od2 = new OD( false ) )
+			{
+				Assert.StartsWith( "Other connection(s) active", OD.failed( od2.request( "PRV1" ) ) );
+				OD.ok( od.request( "INF PRJ Name" ) );
+			}
+			Environment.SetEnvironmentVariable( "DTECT_TEST_ALLOW_MT_PETREL_ACCESS", "y" );
+			try
+			{
+				f_.onUI( () => { Module.stop(); Module.start(); } );
+				using ( var od = new OD() )
+				using ( var od2 = new OD() )
+					Assert.Equal( f_.project.Name, OD.ok( od2.request( "INF PRJ Name" ) ).getString() );
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable( "DTECT_TEST_ALLOW_MT_PETREL_ACCESS", null );
+				f_.onUI( () => { Module.stop(); Module.start(); } );
+			}
+		}
+
+		[Fact]
+		public void unknownRequestsFail()
+		{
+			using ( var od = new OD() )
+			{
+				OD.failed( od.request( "XYZ PRJ Name" ) );
+				OD.failed( od.request( "INF XYZ Name" ) );
+				OD.failed( od.request( "ACT PRJ Name" ) );
+				OD.failed( od.request( "INF PRJ Nonsense" ) );
+			}
+		}
+	}
+}
