@@ -43,7 +43,7 @@ namespace galvoVan
 	internal class OD : IDisposable
 	{
 		internal readonly TcpClient client_;
-		internal readonly MessageHandler log_ = new ConsoleMessageHandler();
+		internal readonly MessageHandler log_ = new Quiet();
 		internal int reqid_;
 		internal readonly List<NetworkRequestPacket> received_ = new List<NetworkRequestPacket>();
 		static int lastreqid_ = 100;
@@ -103,5 +103,11 @@ namespace galvoVan
 		}
 
 		public void Dispose() { client_.Close(); }
+
+		internal class Quiet : MessageHandler
+		{
+			internal override void info( bool dbg, string msg, bool popup ) { }
+			internal override void err( bool dbg, string msg, bool popup ) { Console.WriteLine( "OD: " + msg ); }
+		}
 	}
 }

@@ -73,7 +73,7 @@ namespace galvoVan
 			using ( var od2 = new OD( false ) )
 			{
 				Assert.StartsWith( "Other connection(s) active", OD.failed( od2.request( "PRV1" ) ) );
-				OD.ok( od.request( "INF PRJ Name" ) );
+				OD.ok( od.request( "INF PRJ Name`Project" ) );
 			}
 			Environment.SetEnvironmentVariable( "DTECT_TEST_ALLOW_MT_PETREL_ACCESS", "y" );
 			try
@@ -81,7 +81,7 @@ namespace galvoVan
 				f_.onUI( () => { Module.stop(); Module.start(); } );
 				using ( var od = new OD() )
 				using ( var od2 = new OD() )
-					Assert.Equal( f_.project.Name, OD.ok( od2.request( "INF PRJ Name" ) ).getString() );
+					Assert.Equal( f_.project.Name, OD.ok( od2.request( "INF PRJ Name`Project" ) ).getString() );
 			}
 			finally
 			{
@@ -95,10 +95,10 @@ namespace galvoVan
 		{
 			using ( var od = new OD() )
 			{
-				OD.failed( od.request( "XYZ PRJ Name" ) );
-				OD.failed( od.request( "INF XYZ Name" ) );
-				OD.failed( od.request( "ACT PRJ Name" ) );
-				OD.failed( od.request( "INF PRJ Nonsense" ) );
+				OD.failed( od.request( "XYZ PRJ Name`Project" ) );
+				OD.failed( od.request( "INF XYZ Name`Project" ) );
+				OD.failed( od.request( "ACT PRJ Name`Project" ) );
+				OD.failed( od.request( "INF PRJ Nonsense`Project" ) );
 			}
 		}
 	}

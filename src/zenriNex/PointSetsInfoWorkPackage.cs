@@ -225,7 +225,7 @@ namespace galvoVan
             if ( seisroot_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)seisroot_, "PointSets from Seismic root" );
+            TreeInfo coll = new TreeInfo( (object)seisroot_, "PointSets from Seismic root", "", false, Utils.ZDomain.Type.NONE );
 
             addTreeInfo( coll, seisroot_.InterpretationCollections );
 
@@ -241,7 +241,7 @@ namespace galvoVan
             if ( surveycoll_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)surveycoll_, "PointSets from Survey Collection");
+            TreeInfo coll = new TreeInfo( (object)surveycoll_, "PointSets from Survey Collection", "", false, Utils.ZDomain.Type.NONE );
             if ( coll.Count < 1 )
                 return null;
 
@@ -254,7 +254,7 @@ namespace galvoVan
             if ( collection_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)collection_, "PointSets from Seismic root" );
+            TreeInfo coll = new TreeInfo( (object)collection_, "PointSets from Seismic root", "", false, Utils.ZDomain.Type.NONE );
 
             if ( coll.Count < 1 )
                 return null;
@@ -268,7 +268,7 @@ namespace galvoVan
             if ( proj == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)proj, proj.Name );
+            TreeInfo coll = new TreeInfo( (object)proj, proj.Name, "", false, Utils.ZDomain.Type.NONE );
 
             List<Slb.Ocean.Core.IIdentifiable> rootobjs = Utils.getRootObjectsOfType( typeof( Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet ) );
             if ( rootobjs.Count > 0 )
@@ -303,7 +303,7 @@ namespace galvoVan
 
             System.Type wantedtype = typeof( Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet );
 
-            foreach ( Slb.Ocean.Data.Hosting.IDomainObject o in coll )
+            foreach ( Slb.Ocean.Core.IDomainObject o in coll )
             {
                 if ( o.GetType() == wantedtype && o is Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet )
                 {
@@ -382,9 +382,9 @@ namespace galvoVan
             if ( pscoll == null )
             { 
                 if ( isPointsSet() )
-                    pscoll = new TreeInfo( "PointSet", "<None found>" );
+                    pscoll = new TreeInfo( "PointSet", "<None found>", "", false, Utils.ZDomain.Type.NONE );
                 else
-                    pscoll = new TreeInfo( "PolylineSet", "<None found>" );
+                    pscoll = new TreeInfo( "PolylineSet", "<None found>", "", false, Utils.ZDomain.Type.NONE );
             }
 
             return pscoll;

@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace Slb.Ocean.Core
 {
-	public class Droid
+	public partial class Droid
 	{
 		string str_;
 		public Droid( string str )
@@ -206,14 +206,15 @@ namespace Slb.Ocean.Basics
 
 namespace Slb.Ocean.Geometry
 {
-	public class Point2
+	public partial class Point2
 	{
 		public Point2( double x, double y ) { X = x; Y = y; }
+		public static Point2 Zero => new Point2( 0, 0 );
 		public double X { get; set; }
 		public double Y { get; set; }
 	}
 
-	public class Point3
+	public partial class Point3
 	{
 		public Point3( double x, double y, double z ) { X = x; Y = y; Z = z; }
 		public double X { get; set; }
@@ -221,7 +222,7 @@ namespace Slb.Ocean.Geometry
 		public double Z { get; set; }
 	}
 
-	public class Vector3
+	public partial class Vector3
 	{
 		public Vector3( double x, double y, double z ) { X = x; Y = y; Z = z; }
 		public double X { get; set; }
@@ -234,7 +235,7 @@ namespace Slb.Ocean.Geometry
 		int Count { get; }
 	}
 
-	public class Point3Set : IPoint3Set
+	public partial class Point3Set : IPoint3Set
 	{
 		readonly List<Point3> pts_;
 		public Point3Set( IEnumerable<Point3> pts ) { pts_ = pts.ToList(); }
@@ -250,7 +251,7 @@ namespace Slb.Ocean.Geometry
 		bool IsClosed { get; }
 	}
 
-	public class Polyline3 : IPolyline3
+	public partial class Polyline3 : IPolyline3
 	{
 		readonly List<Point3> pts_;
 		public Polyline3( IEnumerable<Point3> pts, bool closed = false ) { pts_ = pts.ToList(); IsClosed = closed; }
@@ -267,7 +268,7 @@ namespace Slb.Ocean.Units
 	public interface IUnitMeasurement { string Name { get; } }
 	public interface IUnit { string Symbol { get; } }
 
-	public class UnitMeasurement : IUnitMeasurement, IUnit
+	public partial class UnitMeasurement : IUnitMeasurement, IUnit
 	{
 		public UnitMeasurement( string name, string symbol ) { Name = name; Symbol = symbol; }
 		public string Name { get; }

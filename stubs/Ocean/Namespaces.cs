@@ -5,3 +5,4 @@ namespace Slb.Ocean.Petrel.Workflow { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.UI.Controls { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.UI.Controls.Forms { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.DomainObject.PillarGrid { internal static class Imported { } }
+namespace Slb.Ocean.Petrel.Basics { internal static class Imported { } }

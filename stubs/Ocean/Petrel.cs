@@ -130,8 +130,13 @@ namespace Slb.Ocean.Coordinates
 		// A real projected system: WGS 84 / UTM zone <zone> (north), in metres.
 		public static CoordinateReferenceSystem utm( int zone )
 		{
-			var cs = ProjNet.CoordinateSystems.ProjectedCoordinateSystem.WGS84_UTM( zone, true );
-			return new CoordinateReferenceSystem( cs.Name, cs.WKT, new UnitMeasurement( "Length", "m" ) );
+			string name = "WGS 84 / UTM zone " + zone + "N";
+			string wkt = "PROJCS[\"" + name + "\",GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],"
+				+ "PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]],PROJECTION[\"Transverse_Mercator\"],"
+				+ "PARAMETER[\"latitude_of_origin\",0],PARAMETER[\"central_meridian\"," + (zone*6-183) + "],"
+				+ "PARAMETER[\"scale_factor\",0.9996],PARAMETER[\"false_easting\",500000],PARAMETER[\"false_northing\",0],"
+				+ "UNIT[\"metre\",1],AUTHORITY[\"EPSG\",\"" + (32600+zone) + "\"]]";
+			return new CoordinateReferenceSystem( name, wkt, new UnitMeasurement( "Length", "m" ) );
 		}
 	}
 

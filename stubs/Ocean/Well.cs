@@ -210,7 +210,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 			DataManager.checkLocked( this );
 			T surv = (T)Activator.CreateInstance( typeof(T), true );
 			surv.Name = name;
-			return adopt( survs_, surv );
+			adopt( survs_, (XyzTrajectory)surv );
+			return surv;
 		}
 		public XyzTrajectory DefinitiveSurvey
 		{
@@ -263,11 +264,11 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 		readonly List<StubObject> versions_ = new List<StubObject>();
 		internal LogVersionCollection() : base( "Global well logs" ) { }
 		public WellLogVersion CreateWellLogVersion( string name, Template templ )
-		{ DataManager.checkLocked( this ); return adopt( versions_, new WellLogVersion(name,templ) ); }
+		{ DataManager.checkLocked( this ); return (WellLogVersion)adopt( versions_, new WellLogVersion(name,templ) ); }
 		public CheckShotVersion CreateCheckShotVersion( string name )
-		{ DataManager.checkLocked( this ); return adopt( versions_, new CheckShotVersion(name) ); }
+		{ DataManager.checkLocked( this ); return (CheckShotVersion)adopt( versions_, new CheckShotVersion(name) ); }
 		public DictionaryWellLogVersion createDictionaryWellLogVersion( string name, DictionaryTemplate templ )
-		{ DataManager.checkLocked( this ); return adopt( versions_, new DictionaryWellLogVersion(name,templ) ); }
+		{ DataManager.checkLocked( this ); return (DictionaryWellLogVersion)adopt( versions_, new DictionaryWellLogVersion(name,templ) ); }
 	}
 
 	public partial class WellLogVersion : StubObject
@@ -430,8 +431,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 
 		public int MarkerCount => markers_.Count;
 		public Marker this[int idx] => markers_[idx];
-		public Interface CreateInterface() { DataManager.checkLocked( this ); return adopt( surfs_, new Interface() ); }
-		public Fault CreateFault() { DataManager.checkLocked( this ); return adopt( surfs_, new Fault() ); }
+		public Interface CreateInterface() { DataManager.checkLocked( this ); return (Interface)adopt( surfs_, new Interface() ); }
+		public Fault CreateFault() { DataManager.checkLocked( this ); return (Fault)adopt( surfs_, new Fault() ); }
 		public Marker CreateMarker( Borehole bh, Surface surf, double md )
 		{
 			DataManager.checkLocked( this );

@@ -5,9 +5,9 @@ namespace galvoVan {
     using Slb.Ocean.Petrel;
     using Slb.Ocean.Petrel.DomainObject;
     using Slb.Ocean.Petrel.UI;
-    using static galvoVan.Utils;
+    using ODUtils = galvoVan.Utils;
     using Slb.Ocean.Petrel.DomainObject.Seismic;
-    using Utils = galvoVan.Utils;
+    using static galvoVan.Utils;
     using Utils30 = galvoVan.Utils;
     using StringComparison = System.StringComparison;
 

@@ -17,7 +17,7 @@ using Slb.Ocean.Petrel.Seismic;
 using Slb.Ocean.Petrel.Well;
 using Slb.Ocean.Units;
 
-using Utils = galvoVan.Utils;
+using static galvoVan.Utils;
 using ODUtils = galvoVan.Utils;
 
  using System;

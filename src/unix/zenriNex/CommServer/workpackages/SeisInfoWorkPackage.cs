@@ -341,7 +341,7 @@ internal class SeisInfoWorkPackage : SeisWorkPackage
 		return false;
 
 	    ZDomain.Type zdt = ZDomain.getType( wvlt.Domain );
-	    return    (zdt==ZDomain.Type.NONE && wvltdpthpol_ < 1)
+	    return    (zdt!=ZDomain.Type.DEPTH && wvltdpthpol_ < 1)
 		   || (zdt==ZDomain.Type.DEPTH && wvltdpthpol_ > -1);
 	}
 
@@ -642,7 +642,7 @@ internal class SeisInfoWorkPackage : SeisWorkPackage
 	    }
 
 	    NetworkRequestPacket.RawFiller packet = new NetworkRequestPacket.RawFiller( 4 +
-		trcintv.sizeInPacket() + 4 + 4*NetworkRequestPacket.RawFiller.sizeFor(startx) );
+		trcintv.sizeInPacket() + 4 + 4*NetworkRequestPacket.RawFiller.sizeFor(startx) + 4 );
 	    int pos = packet.startPos();
 	    packet.putAt( ref pos, stepout );
 	    packet.putAt( ref pos, trcintv.start_ );

@@ -151,7 +151,7 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 	}
 
 	for ( int idx=0; idx<nrpos; idx++ )
-	    ptset_.Add( new Point3( xvals[idx], yvals[idx], zvals[idx] ) );
+	    ptset_.Add( new Point3( xvals[idx], yvals[idx], -zvals[idx] ) );
 
 	if ( !isPointsSet() )
 	{
@@ -168,8 +168,8 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 	    NetworkRequestPacket endpacket = filler.get( reqid_ );
 	    putEndPacket( endpacket );
 	}
-
-	putAckPkt( incomingPacket.isLast() );
+	else
+	    putAckPkt( incomingPacket.isLast() );
     }
 
     void commitPointSetToDataBase()
