@@ -303,7 +303,7 @@ namespace galvoVan
 
             System.Type wantedtype = typeof( Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet );
 
-            foreach ( Slb.Ocean.Core.IDomainObject o in coll )
+            foreach ( Slb.Ocean.Data.Hosting.IDomainObject o in coll )
             {
                 if ( o.GetType() == wantedtype && o is Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet )
                 {

@@ -26,10 +26,9 @@ namespace Slb.Ocean.Core
 	}
 
 	public interface IIdentifiable { Droid Droid { get; } }
-	public interface IDomainObject { }
 
 	// Base of every stand-in domain object: a droid that the data manager resolves, a name, a description, a colour.
-	public abstract class StubObject : IIdentifiable, IDomainObject, Slb.Ocean.Petrel.UI.INameInfoSource
+	public abstract class StubObject : IIdentifiable, Slb.Ocean.Data.Hosting.IDomainObject, Slb.Ocean.Petrel.UI.INameInfoSource
 	{
 		public virtual Slb.Ocean.Petrel.UI.NameInfo NameInfo => new Slb.Ocean.Petrel.UI.NameInfo( Name, Description, Color );
 		static int lastid_;
@@ -170,6 +169,11 @@ namespace Slb.Ocean.Core
 		public abstract string Contact { get; }
 		public abstract IEnumerable<PluginIdentifier> Dependencies { get; }
 	}
+}
+
+namespace Slb.Ocean.Data.Hosting
+{
+	public interface IDomainObject { }
 }
 
 namespace Slb.Ocean.Petrel.UI

@@ -1,6 +1,5 @@
 // Stand-in for Ocean namespaces that the plug-in imports (using directives) but takes no type from.
 namespace Slb.Ocean.Data { internal static class Imported { } }
-namespace Slb.Ocean.Data.Hosting { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.Workflow { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.UI.Controls { internal static class Imported { } }
 namespace Slb.Ocean.Petrel.UI.Controls.Forms { internal static class Imported { } }

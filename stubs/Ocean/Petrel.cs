@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Slb.Ocean.Core;
+using Slb.Ocean.Data.Hosting;
 using Slb.Ocean.Units;
 using Slb.Ocean.Coordinates;
 using Slb.Ocean.Petrel.DomainObject;

@@ -266,6 +266,16 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 								firstz, zstep, valuetype, domain ) );
 		}
 
+		// What a Petrel user does when loading a cube that covers part of the survey (or none of it: an empty cube)
+		public SeismicCube createSeismicCube( string name, int firsti, int firstj, Index3 size, double firstz, double zstep, Domain domain )
+		{
+			DataManager.checkLocked( this );
+			SeismicCube cube = adopt( cubes_, new SeismicCube( SpatialLattice.OriginalLattice, firsti, firstj, size, firstz, zstep,
+									typeof(float), domain ) );
+			cube.Name = name;
+			return cube;
+		}
+
 		public bool CanCreateSeismicLine2DCollection() { return SpatialLattice == null; }
 
 		// A line set holding one line, whose traces lie at the points of the geometry

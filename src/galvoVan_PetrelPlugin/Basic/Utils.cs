@@ -9,6 +9,7 @@ namespace galvoVan
     using System.Net.Sockets;
 
     using Slb.Ocean.Core;
+    using Slb.Ocean.Data.Hosting;
     using Slb.Ocean.Geometry;
     using Slb.Ocean.Petrel;
     using Slb.Ocean.Petrel.UI;
