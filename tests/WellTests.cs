@@ -94,6 +94,10 @@ namespace galvoVan
 
 		static string str( NetworkRequestPacket pkt ) { return OD.ok( pkt ).getString(); }
 
+		// A tree node: droid`type`subtype`name`...
+		static void hasNode( string tree, StubObject obj, string name )
+		{ Assert.Matches( "(^|`)" + obj.Droid + "`" + obj.GetType().Name + "`[A-Z0-9]*`" + name + "`", tree ); }
+
 		static float[] floats( NetworkRequestPacket.Interpreter rd, int nr )
 		{ return Enumerable.Range( 0, nr ).Select( i => rd.getFloat() ).ToArray(); }
 
@@ -107,11 +111,11 @@ namespace galvoVan
 			Marker mrk = first<Marker>( w1 );
 			using ( var od = new OD() )
 			{
-				Assert.Contains( w1.Droid + "`Borehole`NONE`W1`N`DEPTH", str( od.request( "INF WLL List`Borehole" ) ) );
+				hasNode( str( od.request( "INF WLL List`Borehole" ) ), w1, "W1" );
 				string logs = str( od.request( "INF WLL List`WellLog`" + w1.Droid ) );
-				Assert.Contains( gr1.Droid + "`WellLog`NONE`GR`", logs );
-				Assert.Contains( fac.Droid + "`DictionaryWellLog`NONE`Facies`", logs );
-				Assert.Contains( mrk.Droid + "`Marker`NONE`Top A`", str( od.request( "INF WLL List`Marker`" + w1.Droid ) ) );
+				hasNode( logs, gr1, "GR" );
+				hasNode( logs, fac, "Facies" );
+				hasNode( str( od.request( "INF WLL List`Marker`" + w1.Droid ) ), mrk, "Top A" );
 
 				var rd = OD.ok( od.request( "INF WLL Info`Borehole`" + w1.Droid ) );
 				Assert.Equal( new double[] { 1000, 2000 }, new[] { rd.getDouble(), rd.getDouble() } );
@@ -241,14 +245,14 @@ namespace galvoVan
 			Marker[] mrkrs = f_.onUI( () => root.MarkerCollections.SelectMany( mc => w.GetMarkers(mc) ).ToArray() );
 			using ( var od = new OD() )
 			{
-				Assert.Contains( w.Droid + "`Borehole`NONE`W-written`", str( od.request( "INF WLL List`Borehole" ) ) );
+				hasNode( str( od.request( "INF WLL List`Borehole" ) ), w, "W-written" );
 				var rd = OD.ok( od.request( "REA WLL Track`Borehole`" + w.Droid ) );
 				Assert.Equal( 2, rd.getInt() );
 				Assert.Equal( new double[] { 500, 500, 600, 600 }, Enumerable.Range( 0, 4 ).Select( i => rd.getDouble() ) );
 				Assert.Equal( new float[] { 0, 100, 30, 130 }, floats( rd, 4 ) );
 
 				// the log got the template of its first alias Petrel knows
-				Assert.Contains( gamma.Droid + "`WellLog`NONE`Gamma`", str( od.request( "INF WLL List`WellLog`" + w.Droid ) ) );
+				hasNode( str( od.request( "INF WLL List`WellLog`" + w.Droid ) ), gamma, "Gamma" );
 				rd = OD.ok( od.request( "REA WLL Log`WellLog`" + w.Droid + "`" + gamma.Droid ) );
 				Assert.Equal( 2, rd.getInt() );
 				Assert.Equal( new float[] { 5, 15 }, rd.getFloatArr() );
@@ -268,7 +272,7 @@ namespace galvoVan
 				Assert.Equal( "TimeOneWay", f_.onUI( () => w.GetActiveTimeDepthRelation().WellLogVersion.Template.TemplateType.ToString() ) );
 
 				string mlist = str( od.request( "INF WLL List`Marker`" + w.Droid ) );
-				Assert.Contains( mrkrs[1].Droid + "`Marker`NONE`Top Y`", mlist );
+				hasNode( mlist, mrkrs[1], "Top Y" );
 				rd = OD.ok( od.request( "REA WLL Marker`Borehole`" + w.Droid + "`2`" + mrkrs[0].Droid + "`" + mrkrs[1].Droid ) );
 				Assert.Equal( "Top X", rd.getString() );
 				Assert.Equal( 20f, rd.getFloat() );

@@ -98,7 +98,7 @@ namespace galvoVan
         }
         protected void addBoreholeCollectionInfo( TreeInfo treeinfo, BoreholeCollection coll )
         {
-            TreeInfo cinf = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE, null );
+            TreeInfo cinf = treeinfo.add( coll, coll.Name );
             if ( hasSubColls(coll) )
                 foreach ( BoreholeCollection subcoll in coll.BoreholeCollections )
                     addBoreholeCollectionInfo( cinf, subcoll );
@@ -109,7 +109,7 @@ namespace galvoVan
             if ( coll != null && coll.Count > 0 )
             {
                 foreach ( Borehole bh in coll )
-                    treeinfo.add( bh, bh.Name, false, Utils.ZDomain.Type.DEPTH, null );
+                    treeinfo.add( bh, bh.Name, false, Utils.ZDomain.Type.DEPTH );
             }
 
             foreach ( TreeInfo subinfo in treeinfo )
@@ -131,15 +131,15 @@ namespace galvoVan
             if ( coll == null || (nrlogs < 1 && nrsubcolls < 1) )
                 return;
 
-            TreeInfo cinf = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE, null );
+            TreeInfo cinf = treeinfo.add( coll, coll.Name );
 
             if ( nrlogs > 0 )
             {
                 foreach ( WellLog log in coll.WellLogs )
-                    cinf.add( log, log.Name, false, Utils.ZDomain.Type.DEPTH, null );
+                    cinf.add( log, log.Name, false, Utils.ZDomain.Type.DEPTH );
 
                 foreach ( DictionaryWellLog diclog in coll.DictionaryWellLogs )
-                    cinf.add( diclog, diclog.Name, false, Utils.ZDomain.Type.DEPTH, null );
+                    cinf.add( diclog, diclog.Name, false, Utils.ZDomain.Type.DEPTH );
             }
 
             if ( nrsubcolls > 0 )
@@ -216,17 +216,17 @@ namespace galvoVan
             if ( coll == null || (nrlogs < 1 && nrsubcolls < 1) )
                 return;
 
-            TreeInfo cinf = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString(), false, Utils.ZDomain.Type.NONE );
+            TreeInfo cinf = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() );
 
             if ( nrlogs > 0 )
             {
                 foreach ( WellLog log in coll.WellLogs )
                     if ( lognms.Contains(log.Name) )
-                        cinf.add( log, log.Name, false, Utils.ZDomain.Type.DEPTH, null );
+                        cinf.add( log, log.Name, false, Utils.ZDomain.Type.DEPTH );
 
                 foreach ( DictionaryWellLog dicwlog in coll.DictionaryWellLogs )
                     if ( lognms.Contains(dicwlog.Name) )
-                        cinf.add( dicwlog, dicwlog.Name, false, Utils.ZDomain.Type.DEPTH, null );
+                        cinf.add( dicwlog, dicwlog.Name, false, Utils.ZDomain.Type.DEPTH );
             }
 
             if ( nrsubcolls > 0 )
@@ -245,7 +245,7 @@ namespace galvoVan
             if (lognames == null || lognames.Count == 0)
                 return null;
 
-            TreeInfo treeinfo = new TreeInfo( "WellLogs", "WellLogs", "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo treeinfo = new TreeInfo( "WellLogs" );
             foreach ( Droid welldroid in welldroids_ )
             {
                 welldroid_ = welldroid;
@@ -308,7 +308,7 @@ namespace galvoVan
 
         internal void addCommonWellMarkers(ref TreeInfo treeinfo, List<string> mrkrnms )
         {
-            TreeInfo minf = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString(), false, Utils.ZDomain.Type.NONE );
+            TreeInfo minf = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() );
 
             IEnumerable<MarkerCollection> markercolls = wellroot_.MarkerCollections;
             if ( markercolls != null )
@@ -342,7 +342,7 @@ namespace galvoVan
             if (mrkrnms == null || mrkrnms.Count == 0 || bh_ == null)
                 return null;
 
-            TreeInfo treeinfo = new TreeInfo( "Markers", "Markers", "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo treeinfo = new TreeInfo( "Markers" );
             foreach ( Droid welldroid in welldroids_ )
             {
                 welldroid_ = welldroid;
@@ -399,7 +399,7 @@ namespace galvoVan
             if ( bh_ == null )
                 return null;
 
-            TreeInfo treeinfo = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString(), false, Utils.ZDomain.Type.NONE );
+            TreeInfo treeinfo = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() );
             addWellLogs( treeinfo, bh_.LogCollection );
             return treeinfo;
         }
@@ -409,7 +409,7 @@ namespace galvoVan
             if ( bh_ == null )
                 return null;
 
-            TreeInfo treeinfo = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString(), false, Utils.ZDomain.Type.NONE );
+            TreeInfo treeinfo = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() );
             IEnumerable<MarkerCollection> markercolls = wellroot_.MarkerCollections;
             if ( markercolls == null )
                 return treeinfo;

@@ -225,7 +225,7 @@ namespace galvoVan
             if ( seisroot_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)seisroot_, "PointSets from Seismic root", "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo coll = new TreeInfo( (object)seisroot_, "PointSets from Seismic root" );
 
             addTreeInfo( coll, seisroot_.InterpretationCollections );
 
@@ -241,7 +241,7 @@ namespace galvoVan
             if ( surveycoll_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)surveycoll_, "PointSets from Survey Collection", "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo coll = new TreeInfo( (object)surveycoll_, "PointSets from Survey Collection");
             if ( coll.Count < 1 )
                 return null;
 
@@ -254,7 +254,7 @@ namespace galvoVan
             if ( collection_ == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)collection_, "PointSets from Seismic root", "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo coll = new TreeInfo( (object)collection_, "PointSets from Seismic root" );
 
             if ( coll.Count < 1 )
                 return null;
@@ -268,7 +268,7 @@ namespace galvoVan
             if ( proj == null )
                 return null;
 
-            TreeInfo coll = new TreeInfo( (object)proj, proj.Name, "", false, Utils.ZDomain.Type.NONE );
+            TreeInfo coll = new TreeInfo( (object)proj, proj.Name );
 
             List<Slb.Ocean.Core.IIdentifiable> rootobjs = Utils.getRootObjectsOfType( typeof( Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet ) );
             if ( rootobjs.Count > 0 )
@@ -382,9 +382,9 @@ namespace galvoVan
             if ( pscoll == null )
             { 
                 if ( isPointsSet() )
-                    pscoll = new TreeInfo( "PointSet", "<None found>", "", false, Utils.ZDomain.Type.NONE );
+                    pscoll = new TreeInfo( "PointSet", "<None found>" );
                 else
-                    pscoll = new TreeInfo( "PolylineSet", "<None found>", "", false, Utils.ZDomain.Type.NONE );
+                    pscoll = new TreeInfo( "PolylineSet", "<None found>" );
             }
 
             return pscoll;

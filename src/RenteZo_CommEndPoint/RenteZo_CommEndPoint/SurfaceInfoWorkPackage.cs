@@ -448,7 +448,7 @@ namespace galvoVan
     
 	void addFaultInterPretationCollectionTreeInfo( TreeInfo treeinfo, InterpretationCollection coll )
 	{
-	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE, null );
+	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name );
 	    if ( coll.InterpretationCollections!=null && coll.InterpretationCollectionCount > 0 )
 	    {
 		foreach ( InterpretationCollection subcoll in coll.InterpretationCollections )
@@ -468,7 +468,7 @@ namespace galvoVan
 
 	void addFaultSeismicCollectionTreeInfo( TreeInfo treeinfo, SeismicCollection coll )
 	{
-	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE, null );
+	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name );
 	    if ( coll.SeismicCollections!=null && coll.SeismicCollectionCount > 0 )
 	    {
 		foreach ( SeismicCollection subcoll in coll.SeismicCollections )
@@ -485,7 +485,7 @@ namespace galvoVan
 
 	void addFaultSurveyCollectionTreeInfo( TreeInfo treeinfo, SurveyCollection coll )
 	{
-	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE, null );
+	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name );
 	    if ( coll.SurveyCollections!=null && coll.SurveyCollectionCount > 0 )
 	    {
 		foreach ( SurveyCollection subcoll in coll.SurveyCollections )

@@ -18,7 +18,9 @@ namespace galvoVan
         internal Utils.ZDomain.Type zdomtype_;
         internal IUnitMeasurement uom_;
 
-        internal TreeInfo(object ob, string nm, string d, bool is2d, Utils.ZDomain.Type zdomtype, IUnitMeasurement uom = null,
+        internal TreeInfo(string nm) : this(nm, nm) {}
+
+        internal TreeInfo(object ob, string nm, string d = "", bool is2d = false, Utils.ZDomain.Type zdomtype = Utils.ZDomain.Type.NONE, IUnitMeasurement uom = null,
                          SubTypes subtype = SubTypes.NONE)
         {
             obj_ = ob;
@@ -56,7 +58,7 @@ namespace galvoVan
             return newobj;
         }
 
-        internal TreeInfo add(IIdentifiable id, string nm, bool is2d, Utils.ZDomain.Type zdomtype, IUnitMeasurement uom,
+        internal TreeInfo add(IIdentifiable id, string nm, bool is2d = false, Utils.ZDomain.Type zdomtype = Utils.ZDomain.Type.NONE, IUnitMeasurement uom = null,
                             SubTypes subtype = SubTypes.NONE)
         {
             return add(id, nm, id.Droid.ToString(), is2d, zdomtype, uom, subtype);

@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using Slb.Ocean.Core;
+using Slb.Ocean.Petrel.DomainObject.Seismic;
+using Slb.Ocean.Petrel.DomainObject.Shapes;
+using Xunit;
+using Filler = galvoVan.NetworkRequestPacket.SimpleFiller;
+
+namespace galvoVan
+{
+	[Collection( "Petrel" )]
+	public class PointSetTests
+	{
+		readonly PetrelFixture f_;
+		public PointSetTests( PetrelFixture f ) { f_ = f; }
+
+		static readonly double[] xs_ = { 10, 20, 30 }, ys_ = { 1, 2, 3 }, zs_ = { 100, 200, 300 };
+
+		// Writes the points as OpendTect does; the reply names the parent
+		static void write( OD od, string args )
+		{
+			Assert.Equal( -2, Exchange.begin( od, "WRI PTS Data`" + args ).subid_ );
+			OD.ok( Exchange.next( od, new Filler().add( 3 ).add( xs_ ).add( ys_ ).add( zs_ ), true ) );
+		}
+
+		// The set is listed, described and read back point for point
+		static void check( OD od, string type, IIdentifiable set, Utils.ZDomain.Type zdom )
+		{
+			Assert.Contains( set.Droid.ToString(), Exchange.tree( od, "INF PTS List`" + type ) );
+			var rd = OD.ok( od.request( "INF PTS Info`" + type + "`" + set.Droid ) );
+			Assert.Equal( new[] { (int)zdom, 1 }, new[] { rd.getInt(), rd.getInt() } );
+			rd = OD.ok( od.request( "REA PTS Data`" + type + "`" + set.Droid + "`0" ) );
+			Assert.Equal( 3, rd.getInt() );
+			foreach ( double[] vals in new[] { xs_, ys_, zs_ } )
+				Assert.Equal( vals, Enumerable.Range( 0, 3 ).Select( i => rd.getDouble() ) );
+		}
+
+		[Fact]
+		public void pointSetsAreWrittenInEachPlaceListedDescribedAndRead()
+		{
+			InterpretationCollection ic = Exchange.interpretations( f_, "Points" );
+			var places = Exchange.inTransaction( f_, sp => Tuple.Create( sp, sp.CreateSurveyCollection( "Survey" ) ) );
+			SeismicProject sp_ = places.Item1; SurveyCollection survey = places.Item2;
+			using ( var od = new OD() )
+			{
+				write( od, "PointSet`" + ic.Droid + "`In interpretation`T``InterpretationCollection" );
+				write( od, "PointSet`" + survey.Droid + "`In survey`D`Sub`SurveyCollection" );
+				write( od, "PointSet`" + sp_.Droid + "`In project`T``SeismicProject" );
+				var sets = f_.onUI( () => new[] {
+					ic.PointSets.Single(),
+					survey.SurveyCollections.Single( c => c.Name == "Sub" ).PointSets.Single(),
+					sp_.SurveyCollections.Single( c => c.Name == "PointSet" ).PointSets.Single() } );
+				Assert.Equal( new[] { "In interpretation", "In survey", "In project" }, sets.Select( s => s.Name ) );
+				check( od, "PointSet", sets[0], Utils.ZDomain.Type.TIME );
+				check( od, "PointSet", sets[1], Utils.ZDomain.Type.DEPTH );
+				check( od, "PointSet", sets[2], Utils.ZDomain.Type.TIME );
+			}
+		}
+
+		[Fact]
+		public void polylineSetIsWrittenListedDescribedAndRead()
+		{
+			InterpretationCollection ic = Exchange.interpretations( f_, "Polylines" );
+			using ( var od = new OD() )
+			{
+				write( od, "PolylineSet`" + ic.Droid + "`Outline`D``InterpretationCollection" );
+				PolylineSet pls = f_.onUI( () => ic.PolylineSets.Single() );
+				Assert.Equal( "Outline", pls.Name );
+				check( od, "PolylineSet", pls, Utils.ZDomain.Type.DEPTH );
+			}
+		}
+
+		[Fact]
+		public void invalidPointDataIsRefused()
+		{
+			InterpretationCollection ic = Exchange.interpretations( f_, "Refused" );
+			using ( var od = new OD() )
+			{
+				Assert.Equal( -2, Exchange.begin( od, "WRI PTS Data`PointSet`" + ic.Droid + "`Bad`T``InterpretationCollection" ).subid_ );
+				var bad = new Filler().add( 5 ).add( new double[2] ).add( new double[2] ).add( new double[2] );
+				Assert.Contains( "Invalid point data received", OD.failed( Exchange.next( od, bad, true ) ) );
+				Assert.Empty( f_.onUI( () => ic.PointSets.ToList() ) );
+			}
+		}
+	}
+}
