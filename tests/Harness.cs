@@ -102,7 +102,21 @@ namespace galvoVan
 			return pkt.getPayloadAsString();
 		}
 
-		public void Dispose() { client_.Close(); }
+		// Closes, and waits until the plug-in has let go of this connection, as OpendTect's next one expects
+		public void Dispose()
+		{
+			int before = connections();
+			client_.Close();
+			for ( int i=0; i<500 && before > 0 && connections() >= before; i++ )
+				Thread.Sleep( 10 );
+		}
+
+		static int connections()
+		{
+			PetrelAccesser pa = Module.petrelaccesser_;
+			if ( pa == null ) return 0;
+			lock ( pa.workserverslock_ ) return pa.workservers_.Count;
+		}
 
 		internal class Quiet : MessageHandler
 		{

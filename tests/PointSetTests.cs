@@ -19,7 +19,8 @@ namespace galvoVan
 		// Writes the points as OpendTect does; the reply names the parent
 		static void write( OD od, string args )
 		{
-			Assert.Equal( -2, Exchange.begin( od, "WRI PTS Data`" + args ).subid_ );
+			NetworkRequestPacket ack = Exchange.begin( od, "WRI PTS Data`" + args );
+			Assert.True( ack.subid_ == -2, ack.getPayloadAsString() );
 			OD.ok( Exchange.next( od, new Filler().add( 3 ).add( xs_ ).add( ys_ ).add( zs_ ), true ) );
 		}
 

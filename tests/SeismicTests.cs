@@ -69,14 +69,16 @@ namespace galvoVan
 			pkt.subid_ = subid;
 			od.send( pkt );
 			NetworkRequestPacket reply = od.receive();
-			Assert.True( expsubid == reply.subid_, "reply " + reply.subid_ + ": " + reply.getPayloadAsString() );
+			if ( reply.subid_ != expsubid )
+				Assert.Fail( "reply " + reply.subid_ + ": " + reply.getPayloadAsString() );
 			return new NetworkRequestPacket.Interpreter( reply );
 		}
 
 		static string ack( OD od )
 		{
 			NetworkRequestPacket pkt = od.receive();
-			Assert.True( -2 == pkt.subid_, "no acknowledgement: " + pkt.getPayloadAsString() );
+			if ( pkt.subid_ != -2 )
+				Assert.Fail( "no acknowledgement: " + pkt.getPayloadAsString() );
 			return pkt.getPayloadAsString();
 		}
 

@@ -239,7 +239,7 @@ namespace galvoVan
 				Assert.Equal( new[] { 11f, 12f }, new[] { rd.getFloat(), rd.getFloat() } );
 
 				Assert.Contains( hor, Exchange.tree( od, "INF SFC List`HorizonInterpretation`2D" ) );
-				rd = OD.ok( od.request( "INF SFC Info`HorizonInterpretation`" + hor ) );
+				rd = OD.ok( od.request( "INF SFC Info`HorizonInterpretation`" + hor + "`2D" ) );
 				Assert.Equal( (int)Utils.ZDomain.Type.TIME, rd.getInt() );
 				Assert.Equal( hor, rd.getString() );
 				Assert.Equal( 1, rd.getInt() );

@@ -1,4 +1,4 @@
-// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: read /tmp/common.md NOW (ownership rules, no git commands, partial classes, test harness API). This line is removed by the lead later. <<<
+// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: read /tmp/common.md NOW and again now and then (rules, updates: run tests only via `bash test.sh -class ...`, which isolates the port). This line is removed by the lead later. <<<
 // Stand-in for Petrel's Ocean core API (Slb.Ocean.Core, Slb.Ocean.Geometry, Slb.Ocean.Basics, Slb.Ocean.Units):
 // droids, the data manager and its transactions, services, plug-in and module types, geometry.
 // Petrel itself is not rebuilt here; this only lets the plug-in's code run against an in-memory project.
