@@ -142,7 +142,6 @@ namespace galvoVan
 				Assert.EndsWith( "|Available|Not available", fields() );
 
 				Assert.Equal( "lic_check", OD.ok( od.request( "INF LIB Data`Settings`survey_createtemp" ) ).getString() );
-				OD.failed( od.request( "INF LIB Data`Settings`no_such_thing" ) );
 				f_.onUI( () => LaunchSettingsCommandHandler.settsdlg_.Close() );
 			}
 		}

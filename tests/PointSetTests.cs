@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Slb.Ocean.Core;
 using Slb.Ocean.Petrel.DomainObject.Seismic;
@@ -36,38 +37,33 @@ namespace galvoVan
 				Assert.Equal( vals, Enumerable.Range( 0, 3 ).Select( i => rd.getDouble() ) );
 		}
 
-		[Fact]
-		public void pointSetsAreWrittenInEachPlaceListedDescribedAndRead()
+		static IIdentifiable only( string type, IEnumerable<PointSet> pts, IEnumerable<PolylineSet> plss )
+		{ return type == "PointSet" ? (IIdentifiable)pts.Single() : plss.Single(); }
+
+		[Theory]
+		[InlineData( "PointSet" )]
+		[InlineData( "PolylineSet" )]
+		public void setsAreWrittenInEachPlaceListedDescribedAndRead( string type )
 		{
-			InterpretationCollection ic = Exchange.interpretations( f_, "Points" );
-			var places = Exchange.inTransaction( f_, sp => Tuple.Create( sp, sp.CreateSurveyCollection( "Survey" ) ) );
+			InterpretationCollection ic = Exchange.interpretations( f_, type + "s" );
+			var places = Exchange.inTransaction( f_, sp => Tuple.Create( sp, sp.CreateSurveyCollection( type + " survey" ) ) );
 			SeismicProject sp_ = places.Item1; SurveyCollection survey = places.Item2;
 			using ( var od = new OD() )
 			{
-				write( od, "PointSet`" + ic.Droid + "`In interpretation`T``InterpretationCollection" );
-				write( od, "PointSet`" + survey.Droid + "`In survey`D`Sub`SurveyCollection" );
-				write( od, "PointSet`" + sp_.Droid + "`In project`T``SeismicProject" );
-				var sets = f_.onUI( () => new[] {
-					ic.PointSets.Single(),
-					survey.SurveyCollections.Single( c => c.Name == "Sub" ).PointSets.Single(),
-					sp_.SurveyCollections.Single( c => c.Name == "PointSet" ).PointSets.Single() } );
-				Assert.Equal( new[] { "In interpretation", "In survey", "In project" }, sets.Select( s => s.Name ) );
-				check( od, "PointSet", sets[0], Utils.ZDomain.Type.TIME );
-				check( od, "PointSet", sets[1], Utils.ZDomain.Type.DEPTH );
-				check( od, "PointSet", sets[2], Utils.ZDomain.Type.TIME );
-			}
-		}
-
-		[Fact]
-		public void polylineSetIsWrittenListedDescribedAndRead()
-		{
-			InterpretationCollection ic = Exchange.interpretations( f_, "Polylines" );
-			using ( var od = new OD() )
-			{
-				write( od, "PolylineSet`" + ic.Droid + "`Outline`D``InterpretationCollection" );
-				PolylineSet pls = f_.onUI( () => ic.PolylineSets.Single() );
-				Assert.Equal( "Outline", pls.Name );
-				check( od, "PolylineSet", pls, Utils.ZDomain.Type.DEPTH );
+				write( od, type + "`" + ic.Droid + "`In interpretation`T``InterpretationCollection" );
+				write( od, type + "`" + survey.Droid + "`In survey`D`Sub`SurveyCollection" );
+				write( od, type + "`" + sp_.Droid + "`In project`T``SeismicProject" );
+				IIdentifiable[] sets = f_.onUI( () =>
+				{
+					SurveyCollection sub = survey.SurveyCollections.Single( c => c.Name == "Sub" );
+					SurveyCollection dflt = sp_.SurveyCollections.Single( c => c.Name == "PointSet" );
+					return new[] { only( type, ic.PointSets, ic.PolylineSets ), only( type, sub.PointSets, sub.PolylineSets ),
+						       only( type, dflt.PointSets, dflt.PolylineSets ) };
+				} );
+				Assert.Equal( new[] { "In interpretation", "In survey", "In project" }, sets.Select( s => Utils.getNameFor( s ) ) );
+				check( od, type, sets[0], Utils.ZDomain.Type.TIME );
+				check( od, type, sets[1], Utils.ZDomain.Type.DEPTH );
+				check( od, type, sets[2], Utils.ZDomain.Type.TIME );
 			}
 		}
 

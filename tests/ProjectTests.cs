@@ -3,6 +3,7 @@ using System.Linq;
 using Slb.Ocean.Core;
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Petrel.DomainObject;
+using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Xunit;
 
 namespace galvoVan
@@ -59,6 +60,35 @@ namespace galvoVan
 			}
 		}
 
+		SeismicCollection survey( string name )
+		{
+			return f_.onUI( () =>
+			{
+				SeismicProject sp = SeismicRoot.Get( f_.project ).SeismicProject;
+				using ( ITransaction t = DataManager.NewTransaction() )
+				{
+					t.Lock( sp );
+					SeismicCollection sc = sp.CreateSeismicCollection( name );
+					t.Commit();
+					return sc;
+				}
+			} );
+		}
+
+		[Fact]
+		public void currentSeismicSelectionOrAllCollections()
+		{
+			SeismicCollection a = survey( "Survey A" ), b = survey( "Survey B" );
+			using ( var od = new OD() )
+			{
+				string[] all = OD.ok( od.request( "INF PRJ CurrSel_SeisColl`Project" ) ).getStringArr();
+				Assert.Contains( a.Droid.ToString(), all );
+				Assert.Contains( b.Droid.ToString(), all );
+				f_.onUI( () => PetrelProject.ActiveTree.select( b ) );
+				Assert.Equal( new[] { b.Droid.ToString() }, OD.ok( od.request( "INF PRJ CurrSel_SeisColl`Project" ) ).getStringArr() );
+			}
+		}
+
 		[Fact]
 		public void latLongAndSRD()
 		{
@@ -93,13 +123,21 @@ namespace galvoVan
 		[Fact]
 		public void treeListsLooseObjectsAndTypesPresent()
 		{
-			Collection c = folder( "Tree folder" );
+			SeismicCollection sc = survey( "Tree survey" );
+			f_.onUI( () =>
+			{
+				SeismicProject sp = sc.Parent as SeismicProject;
+				using ( ITransaction t = DataManager.NewTransaction() ) { t.Lock( sp ); sp.CreateWavelet( "Tree wavelet" ); t.Commit(); }
+			} );
 			using ( var od = new OD() )
 			{
 				string tree = OD.ok( od.request( "INF ALL List`All" ) ).getString();
 				Assert.StartsWith( "`Project`NONE`" + f_.project.Name + "`", tree );
+				Assert.Contains( sc.Droid + "`SeismicCollection`NONE`Tree survey`N`NONE`NONE`Y`", tree );
+				Assert.Contains( "`Wavelet`NONE`Tree wavelet`", tree );
 				string[] types = OD.ok( od.request( "INF ALL TypePresent`All" ) ).getStringArr();
 				Assert.Contains( "AllObjects", types );
+				Assert.Contains( "Wavelet", types );
 			}
 		}
 	}
