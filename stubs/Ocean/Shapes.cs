@@ -136,7 +136,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
 			grid_ = new LatticeGrid( this, lattice );
 		}
 		public SpatialLatticeInfo SpatialLattice { get; }
-		public double this[int i, int j] { get { return grid_[i,j]; } set { grid_[i,j] = value; } }
+		public double this[int i, int j] => grid_[i,j];
 		public IEnumerable<RegularHeightFieldSample> Samples
 		{
 			get { return grid_.defined().ToList(); }
@@ -302,12 +302,10 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 		readonly ShapeItems props_;
 		internal HorizonInterpretation3D( HorizonInterpretation hor, SpatialLatticeInfo lattice ) : base( hor.Name )
 		{
-			HorizonInterpretation = hor;
 			SpatialLattice = lattice;
 			field_ = new LatticeGrid( this, lattice );
 			props_ = new ShapeItems( this );
 		}
-		public HorizonInterpretation HorizonInterpretation { get; }
 		public SpatialLatticeInfo SpatialLattice { get; }
 		public IRegularHeightField RegularHeightField => field_;
 		public IEnumerable<HorizonInterpretation3DSample> Samples
@@ -327,11 +325,9 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 		readonly LatticeGrid vals_;
 		internal HorizonProperty3D( Template templ, SpatialLatticeInfo lattice ) : base( templ.Name )
 		{
-			Template = templ;
 			SpatialLattice = lattice;
 			vals_ = new LatticeGrid( this, lattice );
 		}
-		public Template Template { get; }
 		public SpatialLatticeInfo SpatialLattice { get; }
 		public double this[int i, int j] { get { return vals_[i,j]; } set { vals_[i,j] = value; } }
 	}
@@ -342,7 +338,6 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 		readonly int[,] vals_;
 		internal DictionaryHorizonProperty3D( DictionaryTemplate templ, SpatialLatticeInfo lattice ) : base( templ.Name )
 		{
-			Template = templ;
 			SpatialLattice = lattice;
 			Index2 sz = lattice.OriginalLattice.Arrays.SizeIJ;
 			vals_ = new int[sz.I, sz.J];
@@ -350,7 +345,6 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 				for ( int j=0; j<sz.J; j++ )
 					vals_[i,j] = -1;
 		}
-		public DictionaryTemplate Template { get; }
 		public SpatialLatticeInfo SpatialLattice { get; }
 		public int this[int i, int j] { get { return vals_[i,j]; } set { DataManager.checkLocked( this ); vals_[i,j] = value; } }
 	}

@@ -381,8 +381,6 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 		DictionaryWellLogSample[] samples_ = new DictionaryWellLogSample[0];
 		internal DictionaryWellLog( DictionaryWellLogVersion version ) : base( version.Name ) { DictionaryWellLogVersion = version; }
 		public DictionaryWellLogVersion DictionaryWellLogVersion { get; }
-		public LogCollection LogCollection => Parent as LogCollection;
-		public Borehole Borehole => LogCollection?.Borehole;
 		public int SampleCount => samples_.Length;
 		public IEnumerable<DictionaryWellLogSample> Samples
 		{
@@ -401,9 +399,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 	public partial class CheckShot : StubObject
 	{
 		CheckShotSample[] samples_ = new CheckShotSample[0];
-		internal CheckShot( CheckShotVersion version ) : base( version.Name ) { CheckShotVersion = version; }
-		public CheckShotVersion CheckShotVersion { get; }
-		public Borehole Borehole => Parent as Borehole;
+		internal CheckShot( CheckShotVersion version ) : base( version.Name ) { }
 		public int SampleCount => samples_.Length;
 		public IEnumerable<CheckShotSample> CheckShotSamples
 		{

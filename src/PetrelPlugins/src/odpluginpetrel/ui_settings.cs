@@ -19,7 +19,6 @@ namespace galvoVan
 	internal ComboBox		SurveyListDropDownBox;
 	internal Label			ProLicFld;
 	internal Label			MLLicFld;
-	Button				browsebut_;
 	Button				closebut_;
 	bool				updating_;
 
@@ -33,18 +32,13 @@ namespace galvoVan
 
 	    addLabel( "Survey base folder", 12, 15 );
 	    SurveyBaseDirNmFld = new TextBox();
-	    SurveyBaseDirNmFld.SetBounds( 130, 12, 240, 22 );
+	    SurveyBaseDirNmFld.SetBounds( 130, 12, 318, 22 );
 	    Controls.Add( SurveyBaseDirNmFld );
-	    browsebut_ = new Button();
-	    browsebut_.Text = "Browse...";
-	    browsebut_.SetBounds( 376, 11, 72, 24 );
-	    browsebut_.Click += browseCB;
-	    Controls.Add( browsebut_ );
 
 	    addLabel( "Survey", 12, 47 );
 	    SurveyListDropDownBox = new ComboBox();
 	    SurveyListDropDownBox.DropDownStyle = ComboBoxStyle.DropDownList;
-	    SurveyListDropDownBox.SetBounds( 130, 44, 240, 22 );
+	    SurveyListDropDownBox.SetBounds( 130, 44, 318, 22 );
 	    Controls.Add( SurveyListDropDownBox );
 
 	    addLabel( "PRO licence", 12, 79 );
@@ -153,16 +147,6 @@ namespace galvoVan
 		BeginInvoke( new Action(settingsChgCB) );
 	    else
 		readSettings();
-	}
-
-	void browseCB( object sender, EventArgs e )
-	{
-	    using ( FolderBrowserDialog dlg = new FolderBrowserDialog() )
-	    {
-		dlg.SelectedPath = SurveyBaseDirNmFld.Text;
-		if ( dlg.ShowDialog(this) == DialogResult.OK )
-		    SurveyBaseDirNmFld.Text = dlg.SelectedPath;
-	    }
 	}
 
 	// OpendTect answers through its LIB requests while it is connected:
