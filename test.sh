@@ -6,10 +6,10 @@ cd "$(dirname "$0")"
 if [ -z "${GALVOVAN_NETNS:-}" ] && unshare -n true 2>/dev/null && command -v ip >/dev/null; then
 	GALVOVAN_NETNS=1 exec unshare -n sh -c 'ip link set lo up && exec bash "$0" "$@"' "$0" "$@"
 fi
-[ -f stubs/native/build.sh ] && { bash stubs/native/build.sh || exit 1; }
+bash stubs/native/build.sh tests/bin/Debug/net48 example/PetrelHost/bin/Debug/net48 || exit 1
 dotnet build -nologo -v q tests/galvoVan.Tests.csproj || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/galvoVan.Tests.dll -noshadow -parallel none "$@" | tee /tmp/galvoVan-tests.log
+MONO_IOMAP=drive xvfb-run -a mono "$runner" tests/bin/Debug/net48/galvoVan.Tests.dll -noshadow -parallel none "$@" | tee /tmp/galvoVan-tests.log
 rc=${PIPESTATUS[0]}
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' /tmp/galvoVan-tests.log | tail -1 |
 	awk '{ printf "%d passed, %d failed\n", $1-$2-$3, $2+$3 }'

@@ -163,8 +163,8 @@ namespace galvoVan
 			Assert.False( lib.checkLicForFeature( SharedLib.FeatureNm.ML ) );
 			Assert.Contains( "No licence", lib.lastError() );
 
-			Assert.True( lib.createTempSurveyAndActivate( null, Path.Combine( tmp_, "NewRoot" ) ) );
-			string projsurvey = Path.Combine( tmp_, "NewRoot", f_.project.Name );
+			Assert.True( lib.createTempSurveyAndActivate() );
+			string projsurvey = Path.Combine( Path.GetTempPath(), "Petrel", f_.project.Name + ".ptd", "OpendTect", f_.project.Name );
 			Assert.True( lib.isSurveyDataDir( projsurvey ) );
 			Assert.Equal( projsurvey, File.ReadAllText( Path.Combine( tmp_, ".od", "survey" ) ).Trim() );
 

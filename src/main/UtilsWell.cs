@@ -35,11 +35,8 @@ namespace galvoVan
 		}
 	    }
 
-	    if ( generaltempl_ == null )
-		generaltempl_ = new Template( "General", TemplateType.Unknown, new UnitMeasurement( "Unitless", "" ) );
-	    return generaltempl_;
+	    return PetrelProject.WellKnownTemplates.MiscellaneousGroup.General;
 	}
-	static Template generaltempl_;
 
 	internal static string getUnitSymbol( Template templ )
 	{

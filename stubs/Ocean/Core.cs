@@ -73,6 +73,7 @@ namespace Slb.Ocean.Core
 		}
 
 		public static ITransaction NewTransaction() { return new Transaction(); }
+		public static Slb.Ocean.Petrel.DataSourceManager DataSourceManager { get; } = new Slb.Ocean.Petrel.DataSourceManager();
 
 		// Objects change only in a transaction that locked them (or their parent).
 		public static void checkLocked( StubObject obj )

@@ -33,7 +33,23 @@ namespace Slb.Ocean.Petrel
 			return PrimaryProject;
 		}
 		public static void close() { PrimaryProject = null; }
+
+		// Where the open project's files are: <temp>/Petrel/<name>.pet and its data folder <name>.ptd
+		public static ProjectInfo GetProjectInfo( DataSourceManager dsm )
+		{
+			if ( PrimaryProject == null ) return null;
+			string prj = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "Petrel", PrimaryProject.Name );
+			return new ProjectInfo { ProjectFile = prj + ".pet", ProjectStorageDirectory = prj + ".ptd" };
+		}
 	}
+
+	public class ProjectInfo
+	{
+		public string ProjectFile { get; set; }
+		public string ProjectStorageDirectory { get; set; }
+	}
+
+	public class DataSourceManager { }
 
 	public static class PetrelLogger
 	{
@@ -199,12 +215,14 @@ namespace Slb.Ocean.Petrel.DomainObject
 	{
 		public Template TimeOneWay { get; } = new Template( "One-way time", TemplateType.TimeOneWay, new UnitMeasurement( "Time", "ms" ) );
 		public Template SeismicDefault { get; } = new Template( "Seismic (default)", TemplateType.Seismic, new UnitMeasurement( "Amplitude", "" ) );
+		public Template General { get; } = new Template( "General", TemplateType.Unknown, new UnitMeasurement( "Unitless", "" ) );
 	}
 
 	public class WellKnownTemplates
 	{
 		public TemplateGroup GeometricalGroup { get; } = new TemplateGroup();
 		public TemplateGroup SeismicColorGroup { get; } = new TemplateGroup();
+		public TemplateGroup MiscellaneousGroup { get; } = new TemplateGroup();
 	}
 
 	public class TemplateService

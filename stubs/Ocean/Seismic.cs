@@ -30,8 +30,6 @@ namespace Slb.Ocean.Geometry
 	{
 		readonly List<Point2> pts_;
 		public Polyline2( IEnumerable<Point2> pts ) { pts_ = pts.ToList(); }
-		public int PointCount => pts_.Count;
-		public Point2 this[int idx] => pts_[idx];
 		public IEnumerator<Point2> GetEnumerator() { return pts_.GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return pts_.GetEnumerator(); }
 		public override string ToString() { return "Polyline2 (" + pts_.Count + " points)"; }
@@ -614,7 +612,10 @@ namespace Slb.Ocean.Petrel.DomainObject.Prestack
 		public int SizeK => ds_.TraceLength;
 		public void GetTrace( int gatheridx, int trcidx, float[] data )
 		{
-			float[] trc = ds_.gather( gatheridx ).traces_[trcidx];
+			float[][] trcs = ds_.gather( gatheridx ).traces_;
+			if ( trcidx < 0 || trcidx >= trcs.Length )
+				throw new ArgumentOutOfRangeException( nameof(trcidx), "Gather " + gatheridx + " has no trace " + trcidx );
+			float[] trc = trcs[trcidx];
 			Array.Copy( trc, data, Math.Min( trc.Length, data.Length ) );
 		}
 	}

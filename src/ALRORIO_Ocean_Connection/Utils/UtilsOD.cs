@@ -6,6 +6,7 @@ namespace galvoVan
     using System.IO;
     using System.Text;
 
+    using Slb.Ocean.Core;
     using Slb.Ocean.Petrel;
 
     // The Utils members that talk about OpendTect: the plug-in's settings, OpendTect's
@@ -275,9 +276,11 @@ namespace galvoVan
 	    }
 
 	    // The OpendTect data root inside the Petrel project's data folder (<project>.ptd)
+	    // OpendTect's surveys for the Petrel project go in an OpendTect folder in the project's data folder
 	    internal static string getPetrelProj_ptd_OD_Location()
 	    {
-		return null;
+		ProjectInfo pi = PetrelProject.GetProjectInfo( DataManager.DataSourceManager );
+		return pi == null ? null : Path.Combine( pi.ProjectStorageDirectory, "OpendTect" );
 	    }
 	}
     }
