@@ -162,12 +162,6 @@ namespace galvoVan
 		program_ = program;
 	    }
 
-	    internal MachineCommand addArg( string arg )
-	    {
-		args_.Add( arg );
-		return this;
-	    }
-
 	    // OpendTect's keyed argument: '--key value'
 	    internal MachineCommand addKeyedArgWithSpace( string key, string val )
 	    {
@@ -275,7 +269,6 @@ namespace galvoVan
 		return PetrelProject.PrimaryProject == null ? null : PetrelProject.PrimaryProject.Name;
 	    }
 
-	    // The OpendTect data root inside the Petrel project's data folder (<project>.ptd)
 	    // OpendTect's surveys for the Petrel project go in an OpendTect folder in the project's data folder
 	    internal static string getPetrelProj_ptd_OD_Location()
 	    {
