@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using Slb.Ocean.Core;
 using Slb.Ocean.Petrel.DomainObject;
+using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Xunit;
 
 namespace galvoVan
@@ -35,6 +37,27 @@ namespace galvoVan
 
 		public void onUI( Action a ) { host_.onUI( a ); }
 		public T onUI<T>( Func<T> f ) { return host_.onUI( f ); }
+
+		// Runs make on the UI thread in a transaction that locked obj, as plug-ins and hosts change objects
+		public T inTransaction<T>( object obj, Func<T> make )
+		{
+			return onUI( () =>
+			{
+				using ( ITransaction t = DataManager.NewTransaction() )
+				{
+					t.Lock( obj );
+					T ret = make();
+					t.Commit();
+					return ret;
+				}
+			} );
+		}
+
+		public T inSeismic<T>( Func<SeismicProject,T> make )
+		{
+			SeismicProject sp = onUI( () => SeismicRoot.Get( project ).SeismicProject );
+			return inTransaction( sp, () => make( sp ) );
+		}
 
 		public void Dispose() { host_.onUI( host_.quit ); }
 	}

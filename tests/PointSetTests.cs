@@ -46,7 +46,7 @@ namespace galvoVan
 		public void setsAreWrittenInEachPlaceListedDescribedAndRead( string type )
 		{
 			InterpretationCollection ic = Exchange.interpretations( f_, type + "s" );
-			var places = Exchange.inTransaction( f_, sp => Tuple.Create( sp, sp.CreateSurveyCollection( type + " survey" ) ) );
+			var places = f_.inSeismic( sp => Tuple.Create( sp, sp.CreateSurveyCollection( type + " survey" ) ) );
 			SeismicProject sp_ = places.Item1; SurveyCollection survey = places.Item2;
 			using ( var od = new OD() )
 			{

@@ -16,17 +16,12 @@ namespace galvoVan
 
 		Collection folder( string name )
 		{
-			return f_.onUI( () =>
+			return f_.inTransaction( f_.project, () =>
 			{
-				using ( ITransaction t = DataManager.NewTransaction() )
-				{
-					t.Lock( f_.project );
-					Collection c = f_.project.CreateCollection( name );
-					c.Description = "made by a test";
-					c.Color = System.Drawing.Color.FromArgb( 10, 20, 30 );
-					t.Commit();
-					return c;
-				}
+				Collection c = f_.project.CreateCollection( name );
+				c.Description = "made by a test";
+				c.Color = System.Drawing.Color.FromArgb( 10, 20, 30 );
+				return c;
 			} );
 		}
 
@@ -62,17 +57,7 @@ namespace galvoVan
 
 		SeismicCollection survey( string name )
 		{
-			return f_.onUI( () =>
-			{
-				SeismicProject sp = SeismicRoot.Get( f_.project ).SeismicProject;
-				using ( ITransaction t = DataManager.NewTransaction() )
-				{
-					t.Lock( sp );
-					SeismicCollection sc = sp.CreateSeismicCollection( name );
-					t.Commit();
-					return sc;
-				}
-			} );
+			return f_.inSeismic( sp => sp.CreateSeismicCollection( name ) );
 		}
 
 		[Fact]
@@ -124,11 +109,7 @@ namespace galvoVan
 		public void treeListsLooseObjectsAndTypesPresent()
 		{
 			SeismicCollection sc = survey( "Tree survey" );
-			f_.onUI( () =>
-			{
-				SeismicProject sp = sc.Parent as SeismicProject;
-				using ( ITransaction t = DataManager.NewTransaction() ) { t.Lock( sp ); sp.CreateWavelet( "Tree wavelet" ); t.Commit(); }
-			} );
+			f_.inSeismic( sp => sp.CreateWavelet( "Tree wavelet" ) );
 			using ( var od = new OD() )
 			{
 				string tree = OD.ok( od.request( "INF ALL List`All" ) ).getString();

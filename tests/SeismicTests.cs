@@ -31,26 +31,11 @@ namespace galvoVan
 			return new[] { x0 + i*vi[0] + j*vj[0], y0 + i*vi[1] + j*vj[1] };
 		}
 
-		T inTransaction<T>( Func<SeismicProject,T> make )
-		{
-			return f_.onUI( () =>
-			{
-				SeismicProject sp = SeismicRoot.Get( PetrelProject.PrimaryProject ).SeismicProject;
-				using ( ITransaction t = DataManager.NewTransaction() )
-				{
-					t.Lock( sp );
-					T ret = make( sp );
-					t.Commit();
-					return ret;
-				}
-			} );
-		}
-
 		SeismicCollection survey( string name )
 		{
 			double[] c1 = xyAt( 110, 500 ), c2 = xyAt( 100, 516 );
 			LatticeInfo latt = new LatticeInfo( 6, 5, x0, y0, c1[0], c1[1], c2[0], c2[1], 100, 500, 110, 516, true );
-			return inTransaction( sp => sp.createSeismicCollection( name, new SpatialLatticeInfo( latt, null ) ) );
+			return f_.inSeismic( sp => sp.createSeismicCollection( name, new SpatialLatticeInfo( latt, null ) ) );
 		}
 
 		static int lastid_ = 90000;
@@ -188,21 +173,20 @@ namespace galvoVan
 				Assert.Contains( "does not match the destination", OD.failed( od.request( wrireq + coll.Droid ) ) );
 
 				Project prj = f_.project;
-				System.Reflection.PropertyInfo primary = typeof(PetrelProject).GetProperty( "PrimaryProject" );
 				try
 				{
 					f_.onUI( () => PetrelProject.open( "No seismic" ) );
 					Assert.Contains( "Please create a Seismic Collection", OD.failed( od.request( wrireq ) ) );
 				}
-				finally { f_.onUI( () => primary.SetValue( null, prj ) ); }
+				finally { f_.onUI( () => PetrelProject.open( prj ) ); }
 			}
 		}
 
 		[Fact]
 		public void lineWrittenIsListedDescribedAndReadBack()
 		{
-			SeismicCollection coll = inTransaction( sp => sp.CreateSeismicCollection( "Lines 2D" ) );
-			SeismicCollection empty = inTransaction( sp => sp.CreateSeismicCollection( "No lines" ) );
+			SeismicCollection coll = f_.inSeismic( sp => sp.CreateSeismicCollection( "Lines 2D" ) );
+			SeismicCollection empty = f_.inSeismic( sp => sp.CreateSeismicCollection( "No lines" ) );
 			using ( var od = new OD() )
 			{
 				start( od, "WRI SEI Data`SeismicLine2D`T``1`3`1`0`0`1`100`116`4`Line A`" + coll.Droid
@@ -251,7 +235,7 @@ namespace galvoVan
 		[Fact]
 		public void waveletWrittenIsListedReadAndOverwritten()
 		{
-			Wavelet empty = inTransaction( sp => sp.CreateWavelet( "No samples" ) );
+			Wavelet empty = f_.inSeismic( sp => sp.CreateWavelet( "No samples" ) );
 			using ( var od = new OD() )
 			{
 				start( od, "WRI SEI New`Wavelet`Ricker`" );

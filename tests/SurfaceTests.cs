@@ -35,23 +35,8 @@ namespace galvoVan
 			return od.receive();
 		}
 
-		internal static T inTransaction<T>( PetrelFixture f, Func<SeismicProject,T> make )
-		{
-			return f.onUI( () =>
-			{
-				SeismicProject sp = SeismicRoot.Get( f.project ).SeismicProject;
-				using ( ITransaction t = DataManager.NewTransaction() )
-				{
-					t.Lock( sp );
-					T ret = make( sp );
-					t.Commit();
-					return ret;
-				}
-			} );
-		}
-
 		internal static InterpretationCollection interpretations( PetrelFixture f, string name )
-		{ return inTransaction( f, sp => sp.CreateInterpretationCollection( name ) ); }
+		{ return f.inSeismic( sp => sp.CreateInterpretationCollection( name ) ); }
 
 		internal static string tree( OD od, string req ) { return OD.ok( od.request( req ) ).getString(); }
 	}
@@ -65,7 +50,7 @@ namespace galvoVan
 		// A 3D survey: inlines 100-104 along I, crosslines 200-206 (step 2) along J, 25 m apart
 		SeismicCollection survey( string name )
 		{
-			return Exchange.inTransaction( f_, sp => sp.createSeismicCollection( name, new SpatialLatticeInfo(
+			return f_.inSeismic( sp => sp.createSeismicCollection( name, new SpatialLatticeInfo(
 					new LatticeInfo( 5, 4, 1000, 2000, 1100, 2000, 1000, 2075, 100, 200, 104, 206, true ), null ) ) );
 		}
 
@@ -210,7 +195,7 @@ namespace galvoVan
 		public void structuredSurfaceAnd2DHorizonInTheProjectAreListedDescribedAndRead()
 		{
 			InterpretationCollection ic = Exchange.interpretations( f_, "Imported" );
-			var made = Exchange.inTransaction( f_, sp =>
+			var made = f_.inSeismic( sp =>
 			{
 				Point3[] pts = { new Point3( 0, 0, -10 ), new Point3( 1, 0, -11 ), new Point3( 0, 1, -12 ), new Point3( 1, 1, -13 ) };
 				StructuredSurface ss = ic.createStructuredSurface( "Structured", new Index2( 2, 2 ), pts );
@@ -256,7 +241,7 @@ namespace galvoVan
 		public void failuresOfTheSurfaceRequests()
 		{
 			InterpretationCollection ic = Exchange.interpretations( f_, "For failures" );
-			SeismicCollection nolattice = Exchange.inTransaction( f_, sp => sp.CreateSeismicCollection( "No lattice" ) );
+			SeismicCollection nolattice = f_.inSeismic( sp => sp.CreateSeismicCollection( "No lattice" ) );
 			using ( var od = new OD() )
 			{
 				Assert.Contains( "Droid for wrong type passed - not a RegularHeightFieldSurface",

@@ -39,25 +39,11 @@ namespace galvoVan
 
 		WellRoot root => WellRoot.Get( f_.project );
 
-		T inTransaction<T>( Func<T> f )
-		{
-			return f_.onUI( () =>
-			{
-				using ( ITransaction tr = DataManager.NewTransaction() )
-				{
-					tr.Lock( root );
-					T ret = f();
-					tr.Commit();
-					return ret;
-				}
-			} );
-		}
-
 		// A well at (1000,2000) with KB 25, going down 100 m, then 50 m east; a GR log, a facies log,
 		// a checkshot and a marker on "Top A"
 		Borehole fullWell( string name, bool withtrack = true )
 		{
-			return inTransaction( () =>
+			return f_.inTransaction( root, () =>
 			{
 				Borehole bh = root.GetOrCreateBoreholeCollection().CreateBorehole( name );
 				bh.WellHead = new Point2( 1000, 2000 );
@@ -144,7 +130,7 @@ namespace galvoVan
 		{
 			Borehole w = fullWell( "W-read" );
 			Borehole notrack = fullWell( "W-notrack", false );
-			WellLog empty = inTransaction( () => notrack.Logs.CreateWellLog( root.LogVersionCollection.CreateWellLogVersion( "Empty", gr_ ) ) );
+			WellLog empty = f_.inTransaction( root, () => notrack.Logs.CreateWellLog( root.LogVersionCollection.CreateWellLogVersion( "Empty", gr_ ) ) );
 			using ( var od = new OD() )
 			{
 				// X, Y, TVD and MD (shifted by KB) at each record
@@ -185,7 +171,7 @@ namespace galvoVan
 				Assert.Contains( "Empty is empty", OD.failed( od.request( "REA WLL Log`WellLog`" + notrack.Droid + "`" + empty.Droid ) ) );
 			}
 
-			Borehole bare = inTransaction( () => root.GetOrCreateBoreholeCollection().CreateBorehole( "W-bare" ) );
+			Borehole bare = f_.inTransaction( root, () => root.GetOrCreateBoreholeCollection().CreateBorehole( "W-bare" ) );
 			using ( var od = new OD() )
 			{
 				Assert.Contains( "No usable active Depth/Time relation", OD.failed( od.request( "REA WLL D2T`Borehole`" + bare.Droid ) ) );
@@ -225,7 +211,7 @@ namespace galvoVan
 		[Fact]
 		public void writeMakesWellWithLogCheckshotTimeDepthAndMarkers()
 		{
-			string coll = inTransaction( () => root.GetOrCreateBoreholeCollection() ).Droid.ToString();
+			string coll = f_.inTransaction( root, () => root.GetOrCreateBoreholeCollection() ).Droid.ToString();
 			using ( var od = new OD() )
 			{
 				startWrite( od, "WRI WLL Track`Borehole`" + coll + "`W-written`" );

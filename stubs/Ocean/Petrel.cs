@@ -26,11 +26,16 @@ namespace Slb.Ocean.Petrel
 		// What Petrel does when the user opens a project.
 		public static Project open( string name )
 		{
-			PrimaryProject = new Project( name );
-			PrimaryProject.CoordinateReferenceSystem = CoordinateReferenceSystem.utm( 31 );
+			Project prj = new Project( name );
+			prj.CoordinateReferenceSystem = CoordinateReferenceSystem.utm( 31 );
+			return open( prj );
+		}
+		public static Project open( Project prj )
+		{
+			PrimaryProject = prj;
 			Inputs = new SelectionSet();
 			ActiveTree = new SelectionSet();
-			return PrimaryProject;
+			return prj;
 		}
 		public static void close() { PrimaryProject = null; }
 
