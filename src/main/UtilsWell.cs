@@ -13,9 +13,6 @@ namespace galvoVan
 	internal static HashSet<string> getPossibleAliases( string templatenm )
 	{
 	    HashSet<string> ret = new HashSet<string>();
-	    if ( Slb.Ocean.Core.CoreSystem.GetService<Slb.Ocean.Catalogs.ILogChannelCatalog>() == null )
-		return ret;
-
 	    HashSet<string> codes;
 	    if ( RuntimeReosurces.getUsableChannelCodeList().TryGetValue( templatenm, out codes ) )
 		ret.UnionWith( codes );

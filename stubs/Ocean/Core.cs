@@ -1,4 +1,3 @@
-// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: read /tmp/common.md NOW and again now and then (rules, updates: run tests only via `bash test.sh -class ...`, which isolates the port). This line is removed by the lead later. <<<
 // Stand-in for Petrel's Ocean core API (Slb.Ocean.Core, Slb.Ocean.Geometry, Slb.Ocean.Basics, Slb.Ocean.Units):
 // droids, the data manager and its transactions, services, plug-in and module types, geometry.
 // Petrel itself is not rebuilt here; this only lets the plug-in's code run against an in-memory project.
@@ -89,25 +88,25 @@ namespace Slb.Ocean.Core
 		class Transaction : ITransaction
 		{
 			readonly List<object> mine_ = new List<object>();
-			bool committed_;
 			public void Lock( object obj )
 			{
 				if ( obj == null ) throw new ArgumentNullException( nameof(obj) );
 				lock ( locked_ ) { if ( locked_.Add(obj) ) mine_.Add( obj ); }
 			}
-			public void Commit() { committed_ = true; }
+			public void Commit() { }	// changes are made in place, under the locks
 			public void Dispose()
 			{
 				lock ( locked_ ) { foreach ( object o in mine_ ) locked_.Remove( o ); }
 				mine_.Clear();
 			}
-			public bool IsCommitted => committed_;
 		}
 	}
 
 	public static class CoreSystem
 	{
-		static readonly Dictionary<Type,object> services_ = new Dictionary<Type,object>();
+		// Petrel always has a log channel catalogue; a host or test fills it, or puts another
+		static readonly Dictionary<Type,object> services_ = new Dictionary<Type,object>
+			{ { typeof(Slb.Ocean.Catalogs.ILogChannelCatalog), new Slb.Ocean.Catalogs.LogChannelCatalog() } };
 		public static T GetService<T>() where T : class
 		{ lock ( services_ ) return services_.TryGetValue( typeof(T), out object s ) ? (T)s : null; }
 		public static void AddService<T>( T service ) where T : class

@@ -1,4 +1,3 @@
-// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: read /tmp/common.md NOW and again now and then (rules, updates: run tests only via `bash test.sh -class ...`, which isolates the port). This line is removed by the lead later. <<<
 // Stand-in for Petrel's Ocean API (Slb.Ocean.Petrel and its UI, commands, domain objects' project, collections,
 // domains, templates and units): Petrel is a host program that is not rebuilt here. It holds one project in memory.
 using System;

@@ -1,4 +1,3 @@
-// >>> TO EVERY DEVELOPER WORKING IN PARALLEL: this file is the lead's; read /tmp/common.md. This line is removed later. <<<
 namespace galvoVan
 {
     using System;
