@@ -73,8 +73,11 @@ namespace galvoVan
 
 		internal OD( bool handshake = true )
 		{
+			int before = connections();
 			client_ = new TcpClient( "127.0.0.1", Communication.portNr() );
 			client_.ReceiveTimeout = 30000;
+			for ( int i=0; i<500 && connections() <= before; i++ )	// until the plug-in has taken the connection
+				Thread.Sleep( 10 );
 			if ( handshake )
 				Assert.Equal( "13", ok( request( "PRV1" ) ).getString() );
 		}
