@@ -96,11 +96,12 @@ namespace galvoVan
 			Assert.True( pkt.write( client_, log_ ) );
 		}
 
+		// The next packet for the current request; what comes late for an earlier one is passed over
 		internal NetworkRequestPacket receive()
 		{
 			NetworkRequestPacket pkt = NetworkRequestPacket.createEmpty();
-			Assert.True( pkt.read( client_, log_ ), "no packet received" );
-			Assert.Equal( reqid_, pkt.id_ );
+			do Assert.True( pkt.read( client_, log_ ), "no packet received" );
+			while ( pkt.id_ != reqid_ );
 			return pkt;
 		}
 

@@ -168,8 +168,8 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 	    NetworkRequestPacket endpacket = filler.get( reqid_ );
 	    putEndPacket( endpacket );
 	}
-	else
-	    putAckPkt( incomingPacket.isLast() );
+
+	putAckPkt( incomingPacket.isLast() );
     }
 
     void commitPointSetToDataBase()
