@@ -45,12 +45,6 @@ namespace Slb.Ocean.Geometry
 	}
 }
 
-// Seismic namespaces that the plug-in imports but takes no type from
-namespace Slb.Ocean.Seismic { internal static class ImportedBySeismic { } }
-namespace Slb.Ocean.Petrel.Seismic { internal static class ImportedBySeismic { } }
-namespace Slb.Ocean.Petrel.DomainObject.Seismic.Prestack { internal static class ImportedBySeismic { } }
-namespace Slb.Ocean.Petrel.DomainObjectExtensions.Prestack { internal static class ImportedBySeismic { } }
-
 namespace Slb.Ocean.Petrel.DomainObject.Seismic
 {
 	public interface IGeometrySingle

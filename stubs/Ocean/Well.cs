@@ -448,12 +448,6 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 	}
 }
 
-namespace Slb.Ocean.Petrel.Well
-{
-	// Files name this namespace in a using; nothing in it is called.
-	internal static class NamespaceOnly { }
-}
-
 namespace Slb.Ocean.Catalogs
 {
 	// One log channel of Petrel's catalogue: its mnemonic (Code), the catalogue it comes from and its value type.
