@@ -2,6 +2,8 @@
 # Builds everything (native stand-ins, plug-in, Ocean stand-in, example host, tests) and runs all tests under Xvfb.
 set -uo pipefail
 cd "$(dirname "$0")"
+# Restore NuGet packages while the registry can still be reached
+[ -n "${GALVOVAN_NETNS:-}" ] || dotnet restore -nologo -v q tests/galvoVan.Tests.csproj || exit 1
 # The plug-in's server listens on a fixed loopback port: run in a network namespace of our own where one can be had
 if [ -z "${GALVOVAN_NETNS:-}" ] && unshare -n true 2>/dev/null && command -v ip >/dev/null; then
 	GALVOVAN_NETNS=1 exec unshare -n sh -c 'ip link set lo up && exec bash "$0" "$@"' "$0" "$@"
