@@ -145,9 +145,24 @@ namespace galvoVan
 
 				start( od, "REA SEI Data`SeismicCube`" + cube.Droid + "`100`120`2`500`520`4`0`500`8" );
 				Assert.Equal( new[] { 200f, 224, 8 }, floats( new NetworkRequestPacket.Interpreter( od.receive() ), 3 ) );
-				var rd = exchange( od, -4, f => f.add( new[] { 106 } ).add( new[] { 512 } ), -4 );
+				var rd = exchange( od, -4, f => f.add( new[] { 106, 110 } ).add( new[] { 512, 516 } ), -4 );	// 110/516: outside the cube
 				Assert.Equal( new[] { 1, 106, 512 }, ints( rd, 3 ) );
 				Assert.Equal( new float[] { 10, 11, 12, 13 }, floats( rd, 4 ) );
+
+				var cd = OD.ok( od.request( "REA SEI Cubedata`SeismicCube`" + cube.Droid + "`0`1000" ) );
+				Assert.Equal( new[] { 1, 106, 512 }, ints( cd, 3 ) );
+
+				double[] p0 = xyAt( 100, 500 ), p1 = xyAt( 110, 516 ), p2 = xyAt( 100, 516 );
+				string latt = "100`110`2`500`516`4`" + string.Join( "`", p0.Concat( p1 ).Concat( p2 ).Select( str ) );
+				start( od, "WRI SEI Data`SeismicCube`" + latt + "`D``200`224`8`1`Copy`" + cube.Droid );
+				ack( od );
+				exchange( od, -4, f => f.add( new[] { 104, 106 } ).add( new[] { 504, 508 } ).add( trcs[0] ).add( trcs[2] ), -4 );
+				SeismicCube copy = f_.onUI( () => coll.SeismicCubes.First( c => c.Name == "Copy" ) );
+				start( od, "REA SEI Data`SeismicCube`" + copy.Droid + "`100`120`2`500`520`4`0`500`8" );
+				od.receive();
+				rd = exchange( od, -4, f => f.add( new[] { 104, 106 } ).add( new[] { 504, 508 } ), -4 );
+				Assert.Equal( new[] { 2, 104, 106, 504, 508 }, ints( rd, 5 ) );
+				Assert.Equal( new float[] { 1, 2, 3, 4, 3, 3, 3, 3 }, floats( rd, 8 ) );
 			}
 		}
 
@@ -229,6 +244,28 @@ namespace galvoVan
 				Assert.Equal( new[] { 5000.0, 5060, 6000, 6080 }, doubles( rd, 4 ) );
 				Assert.Equal( trcs[0], floats( rd, 5 ) );
 				Assert.Equal( trcs[2], floats( rd, 5 ) );
+			}
+		}
+
+		[Fact]
+		public void lineTracesAreFoundPastAnInvalidOne()
+		{
+			SeismicCollection coll = f_.inSeismic( sp => sp.CreateSeismicCollection( "Lines from 0" ) );
+			using ( var od = new OD() )
+			{
+				start( od, "WRI SEI Data`SeismicLine2D`T``0`2`1`0`0`1`100`116`4`Line B`" + coll.Droid
+					   + "`3`0`5000`6000`1`5030`6040`2`5060`6080" );
+				string droid = ack( od );
+				exchange( od, -4, f => f.add( new int[0] ).add( new[] { 1, 2 } ).add( trcs[0] ).add( trcs[2] ), -4 );
+
+				start( od, "REA SEI Data`SeismicLine2D`" + droid + "`0`2`1`0`0`1`100`116`4" );
+				od.receive();
+				var rd = exchange( od, -4, f => f.add( new int[0] ).add( new[] { 2, 1 } ), -4 );
+				Assert.Equal( new[] { 2, 2, 1 }, ints( rd, 3 ) );
+				Assert.Equal( new float[] { 2, 1 }, floats( rd, 2 ) );
+				Assert.Equal( new[] { 5060.0, 5030, 6080, 6040 }, doubles( rd, 4 ) );
+				Assert.Equal( trcs[2], floats( rd, 5 ) );
+				Assert.Equal( trcs[0], floats( rd, 5 ) );
 			}
 		}
 

@@ -76,6 +76,8 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 	Utils.Lattice.ODStdPoints odsps = null;
         odsps = Utils.Lattice.ODStdPoints.create(latt_, ref msg);
 	int step = odsps.crlrg_.step_;
+	int starti, startj;
+	Utils.Lattice.getIJFromXY( latt_, cube_.Origin.X, cube_.Origin.Y, out starti, out startj );
 
         float[] trcdata = new float[cs.zrg_.size()];
 
@@ -95,7 +97,7 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 
 	    if (uniquevals.Count() == 1 && uniquevals.Contains(0)) continue;
 
-	    Utils.Lattice.getInlCrlFromIJ( latt_, trc.I, trc.J, out iii,out ccc);
+	    Utils.Lattice.getInlCrlFromIJ( latt_, starti+trc.I, startj+trc.J, out iii,out ccc);
 	    inlcdps.Add(iii);
 	    cdpnums.Add(ccc);
         }
@@ -260,6 +262,8 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 
 	    nrawtraces++;
 	}
+	Array.Resize( ref trcinls, nrawtraces );
+	Array.Resize( ref trccrls, nrawtraces );
 
 	int sizeoneavo = 8 + nrsamp*4;
 	NetworkRequestPacket.RawFiller filler =

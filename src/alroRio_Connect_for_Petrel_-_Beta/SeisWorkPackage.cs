@@ -93,7 +93,7 @@ namespace galvoVan
 		int middle = (low + high)/2;
 		int curcdp = (int)line_.GetCDP(valididxs[middle]);
 
-		if ( curcdp == cdp ) return middle;
+		if ( curcdp == cdp ) return valididxs[middle];
 
 		bool searchrightsideofarray = cdp < curcdp;
 		if ( descending )

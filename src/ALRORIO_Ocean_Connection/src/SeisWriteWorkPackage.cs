@@ -349,13 +349,15 @@ internal class SeisWriteWorkPackage : SeisWorkPackage
 	    for ( int cubeidx=0; cubeidx<nrcomps_; cubeidx++ )
 	    {
 		currcube_ = outcubes_[cubeidx];
+		int starti, startj;
+		Utils.Lattice.getIJFromXY( latt_, currcube_.Origin.X, currcube_.Origin.Y, out starti, out startj );
 		using ( var transaction = DataManager.NewTransaction() )
 		{
 		    transaction.Lock( currcube_ );
 		    for ( int idx=0; idx<npos; idx++ )
 		    {
 			float[] trc = npi.getFloatArr();
-			ITrace tmptrc = currcube_.GetTrace( trcnrs[idx], linenrs[idx] );
+			ITrace tmptrc = currcube_.GetTrace( trcnrs[idx]-starti, linenrs[idx]-startj );
 			if ( tmptrc == null )
 			    putErrorMessageInLog( "Trace is null" );
 			else if ( trc != null )
