@@ -53,17 +53,20 @@ namespace galvoVan
 				write( od, type + "`" + ic.Droid + "`In interpretation`T``InterpretationCollection" );
 				write( od, type + "`" + survey.Droid + "`In survey`D`Sub`SurveyCollection" );
 				write( od, type + "`" + sp_.Droid + "`In project`T``SeismicProject" );
+				write( od, type + "`" + ic.Droid + "`In sub-folder`T`Sub B`InterpretationCollection" );
 				IIdentifiable[] sets = f_.onUI( () =>
 				{
 					SurveyCollection sub = survey.SurveyCollections.Single( c => c.Name == "Sub" );
 					SurveyCollection dflt = sp_.SurveyCollections.Single( c => c.Name == "PointSet" );
+					InterpretationCollection subb = ic.InterpretationCollections.Single( c => c.Name == "Sub B" );
 					return new[] { only( type, ic.PointSets, ic.PolylineSets ), only( type, sub.PointSets, sub.PolylineSets ),
-						       only( type, dflt.PointSets, dflt.PolylineSets ) };
+						       only( type, dflt.PointSets, dflt.PolylineSets ), only( type, subb.PointSets, subb.PolylineSets ) };
 				} );
-				Assert.Equal( new[] { "In interpretation", "In survey", "In project" }, sets.Select( s => Utils.getNameFor( s ) ) );
+				Assert.Equal( new[] { "In interpretation", "In survey", "In project", "In sub-folder" }, sets.Select( s => Utils.getNameFor( s ) ) );
 				check( od, type, sets[0], Utils.ZDomain.Type.TIME );
 				check( od, type, sets[1], Utils.ZDomain.Type.DEPTH );
 				check( od, type, sets[2], Utils.ZDomain.Type.TIME );
+				Assert.Matches( "`Sub B`([^`]*`){4}1`" + sets[3].Droid + "`", Exchange.tree( od, "INF PTS List`" + type ) );
 			}
 		}
 

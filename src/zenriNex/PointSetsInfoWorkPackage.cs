@@ -100,6 +100,9 @@ namespace galvoVan
                     }
                 }
 
+                if ( e.InterpretationCollectionCount > 0 )
+                    addTreeInfo( intpcolls, e.InterpretationCollections );
+
                 if ( intpcolls != null )
                     ti.Add( intpcolls );
             }
