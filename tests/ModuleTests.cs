@@ -91,6 +91,22 @@ namespace galvoVan
 		}
 
 		[Fact]
+		public void requestWhoseHeaderArrivesInPiecesIsRead()
+		{
+			using ( var od = new OD() )
+			{
+				NetworkRequestPacket pkt = NetworkRequestPacket.createStringPacket( od.reqid_ = 7, "INF PRJ Name`Project", -1 );
+				pkt.updatePayloadSize();
+				od.client_.ReceiveTimeout = 5000;
+				NetworkStream stream = od.client_.GetStream();
+				stream.Write( pkt.buf_, 0, 4 );
+				System.Threading.Thread.Sleep( 300 );
+				stream.Write( pkt.buf_, 4, pkt.buf_.Length - 4 );
+				Assert.Equal( f_.project.Name, OD.ok( od.receiveEnd() ).getString() );
+			}
+		}
+
+		[Fact]
 		public void unknownRequestsFail()
 		{
 			using ( var od = new OD() )

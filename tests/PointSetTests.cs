@@ -80,6 +80,10 @@ namespace galvoVan
 				var bad = new Filler().add( 5 ).add( new double[2] ).add( new double[2] ).add( new double[2] );
 				Assert.Contains( "Invalid point data received", OD.failed( Exchange.next( od, bad, true ) ) );
 				Assert.Empty( f_.onUI( () => ic.PointSets.ToList() ) );
+
+				Assert.Contains( "not a PointSet", OD.failed( od.request( "INF PTS Info`PointSet`" + ic.Droid ) ) );
+				System.Threading.Thread.Sleep( 300 );
+				Assert.Equal( 0, od.client_.Available );	// the failure is the only reply
 			}
 		}
 	}

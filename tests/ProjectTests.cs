@@ -52,6 +52,7 @@ namespace galvoVan
 			{
 				Assert.Equal( c.Droid + "`Collection", OD.ok( od.request( "INF PRJ TreeCurrent`Input`Collection" ) ).getString() );
 				Assert.Equal( "`Unknown", OD.ok( od.request( "INF PRJ TreeCurrent`Active`Collection" ) ).getString() );
+				Assert.Equal( "`Unknown", OD.ok( od.request( "INF PRJ TreeCurrent`Input`Borehole" ) ).getString() );
 			}
 		}
 
@@ -110,12 +111,21 @@ namespace galvoVan
 		{
 			SeismicCollection sc = survey( "Tree survey" );
 			f_.inSeismic( sp => sp.CreateWavelet( "Tree wavelet" ) );
+			SeismicRoot sr = f_.onUI( () => SeismicRoot.Get( f_.project ) );
+			InterpretationCollection[] ics = f_.inTransaction( sr, () => new[] { "Root A", "Root B" }.Select( nm =>
+			{
+				InterpretationCollection ic = sr.CreateInterpretationCollection( nm );
+				ic.CreatePointSet( "Points of " + nm );
+				return ic;
+			} ).ToArray() );
 			using ( var od = new OD() )
 			{
 				string tree = OD.ok( od.request( "INF ALL List`All" ) ).getString();
 				Assert.StartsWith( "`Project`NONE`" + f_.project.Name + "`", tree );
 				Assert.Contains( sc.Droid + "`SeismicCollection`NONE`Tree survey`N`NONE`NONE`Y`", tree );
 				Assert.Contains( "`Wavelet`NONE`Tree wavelet`", tree );
+				foreach ( InterpretationCollection ic in ics )	// each with its own point set only
+					Assert.Matches( ic.Droid + "`InterpretationCollection`[A-Z]*`" + ic.Name + "`N`NONE`NONE`Y`1`", tree );
 				string[] types = OD.ok( od.request( "INF ALL TypePresent`All" ) ).getStringArr();
 				Assert.Contains( "AllObjects", types );
 				Assert.Contains( "Wavelet", types );

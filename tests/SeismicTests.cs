@@ -78,47 +78,56 @@ namespace galvoVan
 		public void cubeWrittenIsListedDescribedAndReadBack()
 		{
 			SeismicCollection coll = survey( "Survey A" );
-			using ( var od = new OD() )
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo( "de-DE" );	// a comma for decimals
+			try
 			{
-				var ci = OD.ok( od.request( "INF SEI Info`SeismicCollection`" + coll.Droid ) );
-				Assert.False( ci.getBool() ); ci.getBool(); ci.getBool();
-				Assert.Equal( "Survey A", ci.getString() );
-				Assert.Equal( new[] { 100, 110, 2, 500, 516, 4 }, ints( ci, 6 ) );
-				double[] pts = doubles( ci, 6 );
-				double[] exp = xyAt( 100, 500 ).Concat( xyAt( 110, 516 ) ).Concat( xyAt( 100, 516 ) ).ToArray();
-				for ( int idx=0; idx<6; idx++ )
-					Assert.Equal( exp[idx], pts[idx], 6 );
+				using ( var od = new OD() )
+				{
+					var ci = OD.ok( od.request( "INF SEI Info`SeismicCollection`" + coll.Droid ) );
+					Assert.False( ci.getBool() ); ci.getBool(); ci.getBool();
+					Assert.Equal( "Survey A", ci.getString() );
+					Assert.Equal( new[] { 100, 110, 2, 500, 516, 4 }, ints( ci, 6 ) );
+					double[] pts = doubles( ci, 6 );
+					double[] exp = xyAt( 100, 500 ).Concat( xyAt( 110, 516 ) ).Concat( xyAt( 100, 516 ) ).ToArray();
+					for ( int idx=0; idx<6; idx++ )
+						Assert.Equal( exp[idx], pts[idx], 6 );
 
-				string latt = "100`110`2`500`516`4`" + string.Join( "`", pts.Select( str ) );
-				start( od, "WRI SEI Data`SeismicCube`" + latt + "`T``100`116`4`1`Written cube`" + coll.Droid );
-				string droid = ack( od );
-				exchange( od, -4, f => f.add( new[] { 100, 104, 110 } ).add( new[] { 500, 508, 516 } )
-							.add( trcs[0] ).add( trcs[1] ).add( trcs[2] ), -4 );
+					string latt = "100`110`2`500`516`4`" + string.Join( "`", pts.Select( str ) );
+					start( od, "WRI SEI Data`SeismicCube`" + latt + "`T``100`116`4`1`Written cube`" + coll.Droid );
+					string droid = ack( od );
+					exchange( od, -4, f => f.add( new[] { 100, 104, 110 } ).add( new[] { 500, 508, 516 } )
+								.add( trcs[0] ).add( trcs[1] ).add( trcs[2] ), -4 );
 
-				string list = OD.ok( od.request( "INF SEI List`SeismicCube" ) ).getString();
-				Assert.Contains( droid + "`SeismicCube`NONE`Written cube", list );
+					string list = OD.ok( od.request( "INF SEI List`SeismicCube" ) ).getString();
+					Assert.Contains( droid + "`SeismicCube`NONE`Written cube", list );
 
-				var info = OD.ok( od.request( "INF SEI Info`SeismicCube`" + droid ) );
-				Assert.Equal( new[] { 0, 7, 100, 110, 2, 500, 516, 4 }, ints( info, 8 ) );
-				Assert.Equal( new[] { 100f, 116, 4 }, floats( info, 3 ) );
-				Assert.Equal( "Written cube", info.getString() );
-				Assert.Equal( coll.Droid.ToString(), info.getString() );
+					var info = OD.ok( od.request( "INF SEI Info`SeismicCube`" + droid ) );
+					Assert.Equal( new[] { 0, 7, 100, 110, 2, 500, 516, 4 }, ints( info, 8 ) );
+					Assert.Equal( new[] { 100f, 116, 4 }, floats( info, 3 ) );
+					Assert.Equal( "Written cube", info.getString() );
+					Assert.Equal( coll.Droid.ToString(), info.getString() );
 
-				start( od, "REA SEI Data`SeismicCube`" + droid + "`100`110`2`500`516`4`100`116`4" );
-				Assert.Equal( new[] { 100f, 116, 4 }, floats( new NetworkRequestPacket.Interpreter( od.receive() ), 3 ) );
-				var rd = exchange( od, -4, f => f.add( new[] { 104, 110, 102 } ).add( new[] { 508, 516, 500 } ), -4 );
-				Assert.Equal( 3, rd.getInt() );
-				Assert.Equal( new[] { 104, 110, 102, 508, 516, 500 }, ints( rd, 6 ) );
-				Assert.Equal( new float[] { -1, 0.5f, 7, 0, 9 }, floats( rd, 5 ) );
-				Assert.Equal( trcs[2], floats( rd, 5 ) );
-				Assert.Equal( new float[5], floats( rd, 5 ) );
+					start( od, "REA SEI Data`SeismicCube`" + droid + "`100`110`2`500`516`4`100.0`116.0`4.0" );
+					Assert.Equal( new[] { 100f, 116, 4 }, floats( new NetworkRequestPacket.Interpreter( od.receive() ), 3 ) );
+					var watch = System.Diagnostics.Stopwatch.StartNew();	// a running request is served at the busy pace
+					for ( int idx=0; idx<40; idx++ )
+						exchange( od, -2, f => f.add( new[] { 104 } ).add( new[] { 508 } ), -2 );
+					Assert.True( watch.ElapsedMilliseconds < 1500, "40 packets took " + watch.ElapsedMilliseconds + " ms" );
+					var rd = exchange( od, -4, f => f.add( new[] { 104, 110, 102 } ).add( new[] { 508, 516, 500 } ), -4 );
+					Assert.Equal( 3, rd.getInt() );
+					Assert.Equal( new[] { 104, 110, 102, 508, 516, 500 }, ints( rd, 6 ) );
+					Assert.Equal( new float[] { -1, 0.5f, 7, 0, 9 }, floats( rd, 5 ) );
+					Assert.Equal( trcs[2], floats( rd, 5 ) );
+					Assert.Equal( new float[5], floats( rd, 5 ) );
 
-				var cd = OD.ok( od.request( "REA SEI Cubedata`SeismicCube`" + droid + "`0`1000" ) );
-				Assert.Equal( 3, cd.getInt() );
-				int[] ics = ints( cd, 6 );
-				Assert.Equal( new[] { "100/500", "104/508", "110/516" }, Enumerable.Range( 0, 3 ).Select( i => ics[i] + "/" + ics[3+i] ).OrderBy( s => s ) );
-				Assert.Equal( new[] { 4, 5 }, ints( cd, 2 ) );
+					var cd = OD.ok( od.request( "REA SEI Cubedata`SeismicCube`" + droid + "`0`1000" ) );
+					Assert.Equal( 3, cd.getInt() );
+					int[] ics = ints( cd, 6 );
+					Assert.Equal( new[] { "100/500", "104/508", "110/516" }, Enumerable.Range( 0, 3 ).Select( i => ics[i] + "/" + ics[3+i] ).OrderBy( s => s ) );
+					Assert.Equal( new[] { 4, 5 }, ints( cd, 2 ) );
+				}
 			}
+			finally { CultureInfo.DefaultThreadCurrentCulture = null; }
 		}
 
 		[Fact]
@@ -155,9 +164,10 @@ namespace galvoVan
 				double[] p0 = xyAt( 100, 500 ), p1 = xyAt( 110, 516 ), p2 = xyAt( 100, 516 );
 				string latt = "100`110`2`500`516`4`" + string.Join( "`", p0.Concat( p1 ).Concat( p2 ).Select( str ) );
 				start( od, "WRI SEI Data`SeismicCube`" + latt + "`D``200`224`8`1`Copy`" + cube.Droid );
-				ack( od );
+				string copyid = ack( od );
 				exchange( od, -4, f => f.add( new[] { 104, 106 } ).add( new[] { 504, 508 } ).add( trcs[0] ).add( trcs[2] ), -4 );
 				SeismicCube copy = f_.onUI( () => coll.SeismicCubes.First( c => c.Name == "Copy" ) );
+				Assert.Equal( copy.Droid.ToString(), copyid );
 				start( od, "REA SEI Data`SeismicCube`" + copy.Droid + "`100`120`2`500`520`4`0`500`8" );
 				od.receive();
 				rd = exchange( od, -4, f => f.add( new[] { 104, 106 } ).add( new[] { 504, 508 } ), -4 );
@@ -231,7 +241,7 @@ namespace galvoVan
 
 				var i2d = OD.ok( od.request( "INF SEI Info2D`SeismicCollection`" + coll.Droid ) );
 				Assert.Equal( 50f, i2d.getFloat() );
-				Assert.Equal( new[] { 0f, 116, 1 }, floats( i2d, 3 ) );
+				Assert.Equal( new[] { 100f, 116, 4 }, floats( i2d, 3 ) );
 				Assert.Equal( 1, i2d.getInt() );
 				Assert.Equal( new[] { 5000.0, 6000, 5060, 6080 }, doubles( i2d, 4 ) );
 				Assert.Contains( "The selected Collection is empty", OD.failed( od.request( "INF SEI Info2D`SeismicCollection`" + empty.Droid ) ) );

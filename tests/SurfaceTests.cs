@@ -222,6 +222,10 @@ namespace galvoVan
 				Assert.Equal( new[] { 1d, 0 }, doubles( rd, 2 ) );
 				Assert.Equal( new[] { 0d, 1 }, doubles( rd, 2 ) );
 				Assert.Equal( new[] { 11f, 12f }, new[] { rd.getFloat(), rd.getFloat() } );
+				Assert.Equal( -2, Exchange.begin( od, "REA SFC Geometry`StructuredSurface`" + ss ).subid_ );
+				rd = OD.ok( Exchange.next( od, new Filler().add( 3 ).add( 6 ), true ) );	// past the last point
+				Assert.Equal( 1, rd.getInt() );
+				Assert.Equal( new[] { 1d, 1, 13 }, new[] { rd.getDouble(), rd.getDouble(), rd.getFloat() } );
 
 				Assert.Contains( hor, Exchange.tree( od, "INF SFC List`HorizonInterpretation`2D" ) );
 				rd = OD.ok( od.request( "INF SFC Info`HorizonInterpretation`" + hor + "`2D" ) );

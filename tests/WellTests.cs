@@ -88,6 +88,19 @@ namespace galvoVan
 		{ return Enumerable.Range( 0, nr ).Select( i => rd.getFloat() ).ToArray(); }
 
 		[Fact]
+		public void looseBoreholeFoldersAreListedWithoutAMainOne()
+		{
+			Project prj = f_.project;
+			try
+			{
+				BoreholeCollection loose = f_.onUI( () => PetrelProject.open( "Loose wells" ).add( new BoreholeCollection( "Loose" ) ) );
+				using ( var od = new OD() )
+					hasNode( str( od.request( "INF WLL List`Borehole" ) ), loose, "Loose" );
+			}
+			finally { f_.onUI( () => PetrelProject.open( prj ) ); }
+		}
+
+		[Fact]
 		public void infoListsAndDescribesWells()
 		{
 			Borehole w1 = fullWell( "W1" );

@@ -313,6 +313,7 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 	double[]	xcoords = new double[nrworkingtrcs];
 	double[]	ycoords = new double[nrworkingtrcs];
 
+	int nrreadtrcs = 0;
 	for( int idx=0; idx<nrworkingtrcs; idx++ )
 	{
 	    float[] trcdat = new float[nrsamp];
@@ -327,15 +328,21 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 		putErrorMessageInLog( e.ToString() );
 		continue; // next trace
 	    }
-	    trcsData[idx] = trcdat;
-	    usedcdps[idx] = (int)line_.GetCDP( actualcdpindex );
-	    offsets[idx] = actualcdpindex < 0 ? 0
+	    trcsData[nrreadtrcs] = trcdat;
+	    usedcdps[nrreadtrcs] = (int)line_.GetCDP( actualcdpindex );
+	    offsets[nrreadtrcs] = actualcdpindex < 0 ? 0
 		: (float)line_.GetShotPoint( actualcdpindex );
 	    Point2 trcpos = actualcdpindex < 0 ? Point2.Zero
 		: line_.TracePositionAtIndex( actualcdpindex ) ;
-	    xcoords[idx] = trcpos.X;
-	    ycoords[idx] = trcpos.Y;
+	    xcoords[nrreadtrcs] = trcpos.X;
+	    ycoords[nrreadtrcs] = trcpos.Y;
+	    nrreadtrcs++;
         }
+	nrworkingtrcs = nrreadtrcs;
+	Array.Resize( ref usedcdps, nrworkingtrcs );
+	Array.Resize( ref offsets, nrworkingtrcs );
+	Array.Resize( ref xcoords, nrworkingtrcs );
+	Array.Resize( ref ycoords, nrworkingtrcs );
 
 	int sizeoneavo = 4 + 4 + 8 + 8 + nrsamp*4; //usedcdps + offsets + xcoords + ycoords + tracedata
 	NetworkRequestPacket.RawFiller filler =

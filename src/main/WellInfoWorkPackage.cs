@@ -216,7 +216,8 @@ namespace galvoVan
             if ( coll == null || (nrlogs < 1 && nrsubcolls < 1) )
                 return;
 
-            TreeInfo cinf = new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() );
+            TreeInfo cinf = coll == bh_.LogCollection ? new TreeInfo( bh_, bh_.Name, bh_.Droid.ToString() )
+                                                      : new TreeInfo( coll, coll.Name );
 
             if ( nrlogs > 0 )
             {
@@ -374,6 +375,9 @@ namespace galvoVan
             if ( misccoll == null && loosebhtrees == null )
                 return new TreeInfo( "Well Data", "<None>", "", false,
                         Utils.ZDomain.Type.NONE, null, SubTypes.NONE );
+
+            if ( misccoll == null )
+                return loosebhtrees;
 
             TreeInfo bhctreeinfo = new TreeInfo( wellroot_, "Wells" );
             addBoreholeCollectionInfo( bhctreeinfo, misccoll );

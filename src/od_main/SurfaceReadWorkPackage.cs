@@ -215,15 +215,15 @@ internal class SurfaceReadWorkPackage : SurfaceWorkPackage
 	int startid = intpr.getInt();
 	int endid = intpr.getInt();
 
-	int sz = endid - startid;
-	double[] xs = new double[sz];
-	double[] ys = new double[sz];
-	float[] zs = new float[sz];
-
     var surfacepoint = structuredsurface_.Points.ToList();
 
 	if ( surfacepoint.Count < endid )
 	    endid = surfacepoint.Count;
+
+	int sz = endid - startid;
+	double[] xs = new double[sz];
+	double[] ys = new double[sz];
+	float[] zs = new float[sz];
 
 	int j = 0;
 	for ( int idx=startid; idx<endid; idx++ )

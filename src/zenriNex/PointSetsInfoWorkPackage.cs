@@ -48,7 +48,8 @@ namespace galvoVan
             if ( getNextIncomingPacket() == null )
                 islast = true;
 
-            getBasicInfo();
+            if ( !getBasicInfo() )
+                return;
 
             int intpdomval = (int)zdomtype_;
 
@@ -144,9 +145,13 @@ namespace galvoVan
                         }
                     }
                 }
+
+                if ( e.SeismicCollectionCount > 0 )
+                    addTreeInfo( seiscolls, e.SeismicCollections );
+
+                if ( seiscolls != null && seiscolls.Count > 0 )
+                    ti.Add( seiscolls );
             }
-            if ( seiscolls != null && seiscolls.Count > 0 )
-                ti.Add( seiscolls );
         }
 
         internal void addTreeInfo( TreeInfo ti, IEnumerable<SurveyCollection> intcolls )

@@ -44,7 +44,8 @@ namespace galvoVan
             { islast = true; }
 
 
-            getPointSetInterpretation();
+            if ( !getPointSetInterpretation() )
+                return;
 
             IEnumerator<Slb.Ocean.Geometry.Point3> pts;
             getData( out pts, curplindex_ );

@@ -121,7 +121,8 @@ namespace galvoVan
 
         protected bool getBasicInfo()
         {
-            getPointSetInterpretation();
+            if ( !getPointSetInterpretation() )
+                return false;
             if ( isPointsSet() && pointset_ != null )
             {
                 droid_ = pointset_.Droid;

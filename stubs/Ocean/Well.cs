@@ -50,7 +50,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
 	{
 		readonly List<Borehole> bhs_ = new List<Borehole>();
 		readonly List<BoreholeCollection> colls_ = new List<BoreholeCollection>();
-		internal BoreholeCollection( string name ) : base( name ) { }
+		public BoreholeCollection( string name ) : base( name ) { }
 
 		public int Count => bhs_.Count;
 		public int BoreholeCollectionCount => colls_.Count;

@@ -330,7 +330,7 @@ internal class SeisWriteWorkPackage : SeisWorkPackage
     {
 	if ( firstpkt_ )
 	{
-	    putAckPkt( false, cube_ == null ? currcube_.Droid.ToString() : cube_.Droid.ToString() );
+	    putAckPkt( false, currcube_.Droid.ToString() );
 	    firstpkt_ = false;
 	    return;
 	}

@@ -331,7 +331,7 @@ namespace galvoVan
 	    if ( coll.RegularHeightFieldSurfaceCount > 0 ) addTreeInfo( newti, coll.RegularHeightFieldSurfaces );
 	    if ( coll.StructuredSurfaceCount > 0 ) addTreeInfo( newti, coll.StructuredSurfaces );
 	    addTreeInfo( newti, coll.Collections );
-	    if ( newti.Count > 1 ) ti.Add( newti );
+	    if ( newti.Count > 0 ) ti.Add( newti );
 	  }
 	}
 

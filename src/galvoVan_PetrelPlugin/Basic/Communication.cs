@@ -241,7 +241,17 @@ namespace galvoVan
 	    NetworkStream stream = client.GetStream();
 	    try
 	    {
-		stream.Read( payloadszbuf, 0, header_nrbytes );
+		int nrhdrbytes = 0;
+		while ( nrhdrbytes < header_nrbytes )
+		{
+		    int nrbytesread = stream.Read( payloadszbuf, nrhdrbytes, header_nrbytes - nrhdrbytes );
+		    if ( nrbytesread <= 0 )
+		    {
+			logger.err( false, "Stream unavailable during packet header read. TcpClient may have gone down.", false );
+			return false;
+		    }
+		    nrhdrbytes += nrbytesread;
+		}
 	    }
 	    catch ( Exception e )
 	    {

@@ -9,6 +9,7 @@ using Slb.Ocean.Petrel.DomainObject.Shapes;
 using Slb.Ocean.Petrel.DomainObject.Well;
 using Slb.Ocean.Petrel.Well;
 using System;
+using System.Globalization;
 
 namespace galvoVan
 {
@@ -464,16 +465,16 @@ namespace galvoVan
 
                 nri_ = Convert.ToInt32(nextArg());
                 nrj_ = Convert.ToInt32(nextArg());
-                i0j0x_ = Convert.ToDouble(nextArg());
-                i0j0y_ = Convert.ToDouble(nextArg());
-                inj0x_ = Convert.ToDouble(nextArg());
-                inj0y_ = Convert.ToDouble(nextArg());
-                i0jnx_ = Convert.ToDouble(nextArg());
-                i0jny_ = Convert.ToDouble(nextArg());
-                inl0_ = (float)Convert.ToDouble(nextArg());
-                crl0_ = (float)Convert.ToDouble(nextArg());
-                inln_ = (float)Convert.ToDouble(nextArg());
-                crln_ = (float)Convert.ToDouble(nextArg());
+                i0j0x_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                i0j0y_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                inj0x_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                inj0y_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                i0jnx_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                i0jny_ = Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                inl0_ = (float)Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                crl0_ = (float)Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                inln_ = (float)Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
+                crln_ = (float)Convert.ToDouble(nextArg(), CultureInfo.InvariantCulture);
 
                 firstpacket_ = false;
                 putAckPkt();

@@ -33,7 +33,10 @@ namespace galvoVan {
 
 	private void handleLoggerQueue() {
 	    lock( loggerentrieslock_ ) {
-		foreach( Tuple<bool,string,bool> logentry in loggerentries_ ) {
+		// a popup's modal loop runs this again: take the entries before showing them
+		List<Tuple<bool,string,bool>> logentries = new List<Tuple<bool,string,bool>>( loggerentries_ );
+		loggerentries_.Clear();
+		foreach( Tuple<bool,string,bool> logentry in logentries ) {
 		    string str = logentry.Item2;
 		    if( String.IsNullOrWhiteSpace( str ) )
 			continue;
@@ -52,7 +55,6 @@ namespace galvoVan {
 			    PetrelLogger.Info( str );
 		    }
 		}
-		loggerentries_.Clear();
 	    }
 	}
 
@@ -86,7 +88,7 @@ namespace galvoVan {
 		return;
 
 
-	    timer_.Interval = (nritems > 0) ?  waittimeidle_ : waittimebusy_;
+	    timer_.Interval = (nritems > 0) ?  waittimebusy_ : waittimeidle_;
 	}
 
 

@@ -288,7 +288,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    if ( c.CollectionCount > 0 )
 		addTreeInfo( tic, c.Collections );
 
-	    if ( tic.Count > 1 )
+	    if ( tic.Count > 0 )
 		ti.Add( tic );
 	}
     }
@@ -783,10 +783,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
 	if ( seisroot_ != null && seisroot_.InterpretationCollectionCount > 0 )
 	{
-	    TreeInfo alldttreeinfo = null;
-	    addTreeInfo( ref alldttreeinfo, seisroot_.InterpretationCollections );
-	    if ( alldttreeinfo != null )
-		treeinfo.Add( alldttreeinfo );
+	    addTreeInfo( ref treeinfo, seisroot_.InterpretationCollections );
 	}
 
 	TreeInfo stti = getSeisTreeInfo();

@@ -384,7 +384,7 @@ internal abstract class DataAccessWorkPackage : WorkPackage
 
 	try
 	{
-	    return System.Convert.ToSingle(nextArg());
+	    return System.Convert.ToSingle(nextArg(), System.Globalization.CultureInfo.InvariantCulture);
 	}
 	catch (Exception)
 	{
@@ -399,7 +399,7 @@ internal abstract class DataAccessWorkPackage : WorkPackage
 
 	try
 	{
-	    return System.Convert.ToDouble(nextArg());
+	    return System.Convert.ToDouble(nextArg(), System.Globalization.CultureInfo.InvariantCulture);
 	}
 	catch (Exception)
 	{

@@ -608,11 +608,11 @@ internal class SeisInfoWorkPackage : SeisWorkPackage
 		float known = (float)(-line.FirstSampleAt);
 		float knownstop = (float)(-line.FirstSampleAt + (line.NumSamplesJK.J-1)*line.SamplingRate);
 		float steponline = (float)line.SamplingRate;
-		if ( steponline < trcintv.step_ )
+		if ( itl==0 || steponline < trcintv.step_ )
 		    trcintv.step_ = steponline;
-		if ( known < trcintv.start_ )
+		if ( itl==0 || known < trcintv.start_ )
 		    trcintv.start_ = known;
-		if ( knownstop > trcintv.stop_ )
+		if ( itl==0 || knownstop > trcintv.stop_ )
 		    trcintv.stop_ = knownstop;
 
 		int nrtrcs = line.TraceCount;

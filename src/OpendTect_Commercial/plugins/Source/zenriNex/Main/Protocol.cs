@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Geometry;
 using Slb.Ocean.Basics;
@@ -109,7 +110,7 @@ class IntStepInterval : StepInterval<int>
 			    }
     internal bool	contains( int nr )
 			    {
-				if ( nr < start_ || nr > stop_ )
+				if ( isRev() ? nr > start_ || nr < stop_ : nr < start_ || nr > stop_ )
 				    return false;
 
 				return ( nr - start_ ) % step_ == 0;
@@ -161,17 +162,17 @@ class FloatStepInterval : StepInterval<float>
 				if ( words == null ) return ret;
 				if ( words.Length > idx )
 				{
-				    ret.start_ = Convert.ToSingle( words[idx] );
+				    ret.start_ = Convert.ToSingle( words[idx], CultureInfo.InvariantCulture );
 				    idx++;
 				}
 				if ( words.Length > idx )
 				{
-				    ret.stop_ = Convert.ToSingle( words[idx] );
+				    ret.stop_ = Convert.ToSingle( words[idx], CultureInfo.InvariantCulture );
 				    idx++;
 				}
 				if ( words.Length > idx )
 				{
-				    ret.step_ = Convert.ToSingle( words[idx] );
+				    ret.step_ = Convert.ToSingle( words[idx], CultureInfo.InvariantCulture );
 				    idx++;
 				}
 				ret.ensureIntegrity();

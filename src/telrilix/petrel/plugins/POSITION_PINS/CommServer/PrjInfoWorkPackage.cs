@@ -349,6 +349,7 @@ internal class PrjInfoWorkPackage : DataAccessWorkPackage
 		iid = so as IIdentifiable;
 		if ( iid != null && Utils.isTypeMatch( iid, reqobjtype_ ) )
 		    break;
+		iid = null;
 	     }
 	}
 
