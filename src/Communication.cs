@@ -191,7 +191,7 @@ namespace galvoVan
 		begenddesc = " [FAILURE]";
 
 	    string dbgmsg = "-";
-	    dbgmsg += TImeInfo.milliSeconds;
+	    dbgmsg += TimeInfo.milliSeconds;
 	    dbgmsg += oper;
 	    dbgmsg += " sz=" + buf_.Length;
 	    dbgmsg += " ID=" + id_;
@@ -657,7 +657,7 @@ namespace galvoVan
 	{ return port_nr; }
     }
 
-    internal class TImeInfo
+    internal class TimeInfo
     {
 	internal static long milliSeconds
 	{ get { return (long)DateTime.Now.TimeOfDay.TotalMilliseconds; } }

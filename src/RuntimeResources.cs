@@ -11,7 +11,7 @@ namespace galvoVan
     using Slb.Ocean.Petrel.Workflow;
     using System.Windows.Forms;
 
-    public class RuntimeReosurces
+    public class RuntimeResources
     {
 	static Dictionary<string, HashSet<string>> usabletemplatedict_ = new Dictionary<string, HashSet<string>>();
 
@@ -30,8 +30,8 @@ namespace galvoVan
 
 		    string code = channel.Code;
 		    var template = PetrelSystem.TemplateService.FindTemplateByMnemonics( code );
-		    var petreldataset = template.TemplateType;
-		    string templatename = petreldataset.ToString();
+		    var templatetype = template.TemplateType;
+		    string templatename = templatetype.ToString();
 
 		    if ( usabletemplatedict_.ContainsKey(templatename) )
 		    {

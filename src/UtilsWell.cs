@@ -14,7 +14,7 @@ namespace galvoVan
 	{
 	    HashSet<string> ret = new HashSet<string>();
 	    HashSet<string> codes;
-	    if ( RuntimeReosurces.getUsableChannelCodeList().TryGetValue( templatenm, out codes ) )
+	    if ( RuntimeResources.getUsableChannelCodeList().TryGetValue( templatenm, out codes ) )
 		ret.UnionWith( codes );
 	    return ret;
 	}
