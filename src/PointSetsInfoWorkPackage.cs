@@ -90,7 +90,7 @@ namespace galvoVan
                         {
                             foreach ( var plset in e.PolylineSets )
                             {
-                                if ( plset.Type != (Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType)11 )
+                                if ( plset.Type != Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType.FaultStickSet )
                                 {
                                     intpcolls.add( plset, plset.Name, false,
                                         Utils.ZDomain.getType( plset.Domain ), plset.Domain.UnitMeasurement,
@@ -135,7 +135,7 @@ namespace galvoVan
                         {
                             foreach ( var plset in e.PolylineSets )
                             {
-                                if ( plset.Type != (Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType)11 )
+                                if ( plset.Type != Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType.FaultStickSet )
                                 {
                                     seiscolls.add( plset, plset.Name, false,
                                         Utils.ZDomain.getType( plset.Domain ), plset.Domain.UnitMeasurement,
@@ -180,7 +180,7 @@ namespace galvoVan
                         {
                             foreach ( var plset in e.PolylineSets )
                             {
-                                if ( plset.Type != (Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType)11 )
+                                if ( plset.Type != Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType.FaultStickSet )
                                 {
                                     sucolls.add( plset, plset.Name, false,
                                         Utils.ZDomain.getType( plset.Domain ), plset.Domain.UnitMeasurement,
@@ -284,7 +284,7 @@ namespace galvoVan
                 foreach ( IIdentifiable oi in rootobjs )
                 {
                     Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet polyset = oi as Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet;
-                    if ( polyset.Type != (Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType)11 )
+                    if ( polyset.Type != Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType.FaultStickSet )
                     {
                         coll.add( polyset, polyset.Name, false,
                             Utils.ZDomain.getType( polyset.Domain ), polyset.Domain.UnitMeasurement,
@@ -316,7 +316,7 @@ namespace galvoVan
                 if ( o.GetType() == wantedtype && o is Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet )
                 {
                     Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet polyset = o as Slb.Ocean.Petrel.DomainObject.Shapes.PolylineSet;
-                    if ( polyset.Type != (Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType)11 )
+                    if ( polyset.Type != Slb.Ocean.Petrel.DomainObject.Shapes.PolylineType.FaultStickSet )
                     {
                         pcoll.add( polyset, polyset.Name, false,
                             Utils.ZDomain.getType( polyset.Domain ), polyset.Domain.UnitMeasurement,

@@ -271,7 +271,7 @@ namespace galvoVan
 	    NetworkRequestPacket.SimpleFiller filler = new NetworkRequestPacket.SimpleFiller();
 	    filler.add( (int)zdomtype_ );
 	    filler.add( rhfsurface_.Name, true );
-	    filler.add( 0 ).add( sizei ).add( 1 ).add( 0 ).add( sizej ).add( 1 ).add( 1e+30f ).add( 1e+30f ).add( inlstep ).add( crlstep );
+	    filler.add( 0 ).add( sizei ).add( 1 ).add( 0 ).add( sizej ).add( 1 ).add( Utils.Num.udf ).add( Utils.Num.udf ).add( inlstep ).add( crlstep );
 	    
 	    putEndPacket( filler );
 	}

@@ -451,7 +451,7 @@ namespace galvoVan
                return;
 
             float zscl = refLevel();
-            float td = 1e30f;
+            float td = Utils.Num.udf;
             NetworkRequestPacket.SimpleFiller filler = new NetworkRequestPacket.SimpleFiller();
             filler.add( bh_.WellHead.X ).add( bh_.WellHead.Y );
             filler.add(td).add(zscl);

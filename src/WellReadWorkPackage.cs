@@ -20,7 +20,7 @@ namespace galvoVan
     internal class WellReadWorkPackage : WellWorkPackage
     { 
 	private const Slb.Ocean.Petrel.DomainObject.Basics.TemplateType OwtTemplateType =
-			(Slb.Ocean.Petrel.DomainObject.Basics.TemplateType)8;
+			Slb.Ocean.Petrel.DomainObject.Basics.TemplateType.TimeOneWay;
 
 	internal bool loginfoonly_;
 	internal Slb.Ocean.Petrel.DomainObject.Well.WellLog d2t_;

@@ -20,7 +20,7 @@ namespace galvoVan
     internal class WellWriteWorkPackage : WellWorkPackage
     {
 	private const Slb.Ocean.Petrel.DomainObject.Well.CalculationAlgorithmType TrajectoryAlgorithm =
-			(Slb.Ocean.Petrel.DomainObject.Well.CalculationAlgorithmType)2;
+			Slb.Ocean.Petrel.DomainObject.Well.CalculationAlgorithmType.Linearization;
 
         protected List<Slb.Ocean.Geometry.Point3> ptset_;
         protected List<Slb.Ocean.Geometry.Point2> logvals_;

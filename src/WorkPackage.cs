@@ -64,7 +64,7 @@ internal abstract class WorkPackage
     {
 	if ( is_end )
 	{
-	    pkt.subid_ = -4;
+	    pkt.subid_ = NetworkRequestPacket.end_success_subid;
 	    workIsReady();
 	}
 
@@ -99,7 +99,7 @@ internal abstract class WorkPackage
 
     protected void putAckPkt( bool islast=false, string msg=null )
     {
-	NetworkRequestPacket pkt = NetworkRequestPacket.createEmpty( -2 );
+	NetworkRequestPacket pkt = NetworkRequestPacket.createEmpty( NetworkRequestPacket.moretodo_subid );
 	pkt.id_ = reqid_;
 	pkt.setPayload( msg );
 	putPacket( pkt, islast );
@@ -109,7 +109,7 @@ internal abstract class WorkPackage
     protected void putStringPkt( string str )
     {
 	NetworkRequestPacket pkt = NetworkRequestPacket.createStringPacket(
-			reqid_, str, -2 );
+			reqid_, str, NetworkRequestPacket.moretodo_subid );
         putPacket( pkt, true );
     }
 

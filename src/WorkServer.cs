@@ -223,7 +223,7 @@ internal class WorkServer
     {
 	while ( isOK() && tcpclient_.Available > 0 )
 	{
-	    NetworkRequestPacket pkt = NetworkRequestPacket.createEmpty( -2 );
+	    NetworkRequestPacket pkt = NetworkRequestPacket.createEmpty( NetworkRequestPacket.moretodo_subid );
 	    if ( !pkt.read(tcpclient_,logger_) )
 		continue;
 
@@ -232,7 +232,7 @@ internal class WorkServer
 	    int reqid = pkt.id_;
 
 	    // handle type request
-	    if ( pkt.subid_ == -1 )
+	    if ( pkt.subid_ == NetworkRequestPacket.begin_subid )
 	    {
 		handleNewRequest( reqid, pkt.getPayloadAsString() );
 		continue;
@@ -369,7 +369,7 @@ internal class WorkServer
 	    string uistr = request.Substring( 3, 1 );
 	    isui_ = uistr == "1";
 	    if ( canRun() )
-		sendEndPacket( pktid, ((short)13).ToString(), false );
+		sendEndPacket( pktid, NetworkRequestPacket.protocol_version.ToString(), false );
 	    else
 		sendEndPacket( pktid,
 			"Other connection(s) active.\nPlease close before retry.", true );
