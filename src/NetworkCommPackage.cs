@@ -5,10 +5,8 @@ namespace galvoVan {
     using Slb.Ocean.Petrel;
     using Slb.Ocean.Petrel.DomainObject;
     using Slb.Ocean.Petrel.UI;
-    using ODUtils = galvoVan.Utils;
     using Slb.Ocean.Petrel.DomainObject.Seismic;
     using static galvoVan.Utils;
-    using Utils30 = galvoVan.Utils;
     using StringComparison = System.StringComparison;
 
     class NetworkCommPackage : DataAccessWorkPackage {

@@ -18,7 +18,6 @@ using Slb.Ocean.Petrel.Well;
 using Slb.Ocean.Units;
 
 using static galvoVan.Utils;
-using ODUtils = galvoVan.Utils;
 
  using System;
  using Slb.Ocean.Geometry;

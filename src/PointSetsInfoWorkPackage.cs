@@ -59,7 +59,7 @@ namespace galvoVan
             int ptr = ret.startPos();
 
             ret.putAt( ref ptr, intpdomval );
-            ret.putAt( ref ptr, (int)totalnr_ );
+            ret.putAt( ref ptr, totalnr_ );
 
             putPacket( ret, islast );
         }
@@ -339,7 +339,6 @@ namespace galvoVan
 
         internal TreeInfo getTreeInfoOfAllPointSet()
         {
-            isPointsSet();
             TreeInfo pscoll = null;
             if ( isPointsSet() )
                 pscoll = PrjInfoWorkPackage.findLooseObjsOfType( typeof( Slb.Ocean.Petrel.DomainObject.Shapes.PointSet ), null );

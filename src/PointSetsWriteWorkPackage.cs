@@ -65,8 +65,7 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 	}
 	if ( droid != "<Use-Default>" )
 	{
-	    Droid dr = new Droid( droid );
-	    seiscoll_ = getObjForDroid<SeismicCollection>( dr );
+	    seiscoll_ = getObjForDroid<SeismicCollection>( new Droid( droid ) );
 	}
 
 	if ( seiscoll_ == null )

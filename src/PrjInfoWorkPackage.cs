@@ -244,9 +244,9 @@ internal class PrjInfoWorkPackage : DataAccessWorkPackage
     internal void getTreeCurrent()
     {
 	if ( objtyp_ == input_arg )
-	    getTreeCurrent((ISelectionSet)Slb.Ocean.Petrel.PetrelProject.Inputs);
+	    getTreeCurrent(Slb.Ocean.Petrel.PetrelProject.Inputs);
 	else if (objtyp_ == active_arg )
-	    getTreeCurrent((ISelectionSet)Slb.Ocean.Petrel.PetrelProject.ActiveTree);
+	    getTreeCurrent(Slb.Ocean.Petrel.PetrelProject.ActiveTree);
 	else
 	    getTreeCurrent(null);
     }

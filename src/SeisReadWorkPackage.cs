@@ -73,8 +73,7 @@ internal class SeisReadWorkPackage : SeisWorkPackage
         IEnumerable<ITrace> trcs = cube_.Traces;
         string msg = "";
 
-	Utils.Lattice.ODStdPoints odsps = null;
-        odsps = Utils.Lattice.ODStdPoints.create(latt_, ref msg);
+	Utils.Lattice.ODStdPoints odsps = Utils.Lattice.ODStdPoints.create(latt_, ref msg);
 	int step = odsps.crlrg_.step_;
 	int starti, startj;
 	Utils.Lattice.getIJFromXY( latt_, cube_.Origin.X, cube_.Origin.Y, out starti, out startj );
@@ -391,7 +390,7 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 	filler.putAt( ref pos, wvltsz );
 
 	foreach ( float val in wavelet_.Amplitudes )
-	    filler.putAt( ref pos, (float) val );
+	    filler.putAt( ref pos, val );
 
 	putEndPacket( filler );
 	worker_ = new WorkPackage.Worker( noWork );

@@ -134,7 +134,6 @@ public class SharedLib
     public List<string> getInstalledFeatures()
     {
 	List<string> instfeatures = new List<string>();
-	int nrfts = getNrFeatures();
 	string[] nms = Enum.GetNames( typeof(FeatureNm) );
 	foreach ( string nm in nms )
 	{

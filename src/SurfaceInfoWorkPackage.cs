@@ -10,7 +10,6 @@ using Slb.Ocean.Petrel.DomainObject.Basics;
 using Slb.Ocean.Petrel.DomainObject.Shapes;
 using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Petrel.Well;
-using Seism = Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Geometry;
 
 namespace galvoVan
@@ -133,10 +132,8 @@ namespace galvoVan
 	    int idx = 0;
 	    foreach ( HorizonInterpretation3DSample sample in horinterp3d_.Samples)
 	    {
-		int I = sample.I;
-		int J = sample.J;
 		int inl = 0; int crl = 0;
-		Utils.Lattice.getInlCrlFromIJ( lattice, I, J, out inl, out crl );
+		Utils.Lattice.getInlCrlFromIJ( lattice, sample.I, sample.J, out inl, out crl );
 		inlnrs[idx] = inl;
 		crlnrs[idx] = crl;
 		float sammy = (float)sample.Value;
@@ -370,8 +367,6 @@ namespace galvoVan
 	internal void addTreeInfo( TreeInfo ti, IEnumerable<InterpretationCollection> intcolls, bool is2d)
 	{
 	    if ( intcolls == null || ti == null ) return;
-	    int count = intcolls.Count();
-
 	    foreach ( InterpretationCollection intcoll in intcolls )
 	    {
 		TreeInfo newti = new TreeInfo( intcoll, intcoll.Name );

@@ -350,8 +350,7 @@ internal class SurfaceReadWorkPackage : SurfaceWorkPackage
 
 	if ( firstpacket_ && isFaultStickStoredAsPoly() )
 	{
-	    var lplnsenum = polylineset_.Polylines;
-	    polylines_ = lplnsenum.ToList();
+	    polylines_ = polylineset_.Polylines.ToList();
 	    firstpacket_ = false;
 	    putAckPkt( false, null );
 	    return;
@@ -379,8 +378,7 @@ internal class SurfaceReadWorkPackage : SurfaceWorkPackage
 
 	if ( firstpacket_ && !isFaultStickStoredAsPoly() )
 	{
-	    var pllsenum = faultssinterp_.GetPolylines();
-	    faultsspolylines_ = pllsenum.ToList();
+	    faultsspolylines_ = faultssinterp_.GetPolylines().ToList();
 	    firstpacket_ = false;
 	    putAckPkt( false, null );
 	    return;

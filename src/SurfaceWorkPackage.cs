@@ -107,7 +107,7 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
 
     protected bool getCollection()
     {
-	if ( ((Object)droid_).ToString() == "<Use-Default>" )
+	if ( droid_.ToString() == "<Use-Default>" )
 	    return false;
 
 	collection_ = getObjForDroidNoError<Collection>( droid_ );
@@ -117,7 +117,7 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
 
     protected bool getInterpretationCollection()
     {
-	if ( ((Object)droid_).ToString() == "<Use-Default>" )
+	if ( droid_.ToString() == "<Use-Default>" )
 	    return false;
 
 	interpcoll_ = getObjForDroidNoError<InterpretationCollection>( droid_ );
@@ -204,7 +204,7 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
 	if ( rhfsurface_ == null )
 	    return false;
 
-	zdomtype_ = Utils.ZDomain.getType( ((Surface)rhfsurface_).Domain );
+	zdomtype_ = Utils.ZDomain.getType( rhfsurface_.Domain );
 	return true;
     }
 
@@ -214,7 +214,7 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
 	if (structuredsurface_ == null)
 	    return false;
 
-        zdomtype_ = Utils.ZDomain.getType(((Surface)structuredsurface_).Domain);
+        zdomtype_ = Utils.ZDomain.getType(structuredsurface_.Domain);
         return true;
     }
 

@@ -134,8 +134,7 @@ namespace galvoVan
 
             if (seiscolldroid != "<Use-Default>")
             {
-                Droid seiscolldroid_ = new Droid(seiscolldroid);
-                seiscoll_ = getObjForDroid<SeismicCollection>(seiscolldroid_);
+                seiscoll_ = getObjForDroid<SeismicCollection>(new Droid(seiscolldroid));
             }
 
             if (seiscoll_ == null)

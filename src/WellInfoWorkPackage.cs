@@ -35,10 +35,8 @@ namespace galvoVan
             }
             else if ( req_ == info_arg )
             {
-                Droid wd;
-                if ( !getDroid(nextArg(),out wd,true) )
+                if ( !getDroid(nextArg(),out welldroid_,true) )
                     return false;
-                welldroid_ = wd;
                 worker_ = getWellInfo;
             }
             else if ( req_ == "IsSubObj" )
@@ -62,10 +60,8 @@ namespace galvoVan
             }
             else if ( req_ == "Init" )
             {
-                Droid b;
-                if ( !getDroid(nextArg(),out b,true) )
+                if ( !getDroid(nextArg(),out welldroid_,true) )
                     return false;
-                welldroid_ = b;
                 NetworkRequestPacket.SimpleFiller filler = new NetworkRequestPacket.SimpleFiller();
                 putEndPacket( filler );
             }

@@ -2,7 +2,6 @@ using System;
 
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Petrel.DomainObject;
-using DomWell = Slb.Ocean.Petrel.DomainObject.Well;
 using Slb.Ocean.Core;
 using Slb.Ocean.Basics;
 using Slb.Ocean.Geometry;
@@ -10,7 +9,6 @@ using Slb.Ocean.Units;
 using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Petrel.DomainObject.Well;
 using Slb.Ocean.Petrel.DomainObject.Seismic.Prestack;
-using UI = Slb.Ocean.Petrel.UI;
 
 namespace galvoVan
 {
