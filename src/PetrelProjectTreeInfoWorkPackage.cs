@@ -38,7 +38,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    return false;
 	
 	if ( req_ == list_arg )
-	    worker_ = new WorkPackage.Worker(getPretelTreeList);
+	    worker_ = new WorkPackage.Worker(getPetrelTreeList);
 	else if ( req_ == type_present )
 	    worker_ = new WorkPackage.Worker(getPetrelDataTypePresent);
 
@@ -47,7 +47,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     }
 
 
-    internal void getPretelTreeList()
+    internal void getPetrelTreeList()
     {
 	putEndPacket(getTreeInfoOfAllPetrelTree());
     }
@@ -77,9 +77,9 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	int nrfnd = ( datatypes.Intersect(targets) ).Count();
 	foreach ( var plnset in plnsets )
 	{
-	    var civ3type = Utils.subTypeOf(plnset.Type);
-	    if ( (civ3type == SubTypes.POLYFSS && datatypes.Add(sKeyFault))
-		 || (civ3type == SubTypes.NONE || civ3type == SubTypes.GENBOUNDARYPOLY) && datatypes.Add(sKeyPolylineSet) )
+	    var subtype = Utils.subTypeOf(plnset.Type);
+	    if ( (subtype == SubTypes.POLYFSS && datatypes.Add(sKeyFault))
+		 || (subtype == SubTypes.NONE || subtype == SubTypes.GENBOUNDARYPOLY) && datatypes.Add(sKeyPolylineSet) )
 		nrfnd++;
 	    if ( nrfnd == targets.Count )
 		return;
@@ -87,7 +87,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     }
 
 
-    internal void getDataTypefromCollection( HashSet<string> datatypes, IEnumerable<Collection> colls )
+    internal void getDataTypesFromCollection( HashSet<string> datatypes, IEnumerable<Collection> colls )
     {
 	foreach ( var coll in colls )
 	{
@@ -100,12 +100,12 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    if ( coll.StructuredSurfaceCount > 0 )
 		datatypes.Add( sKeyStructuredSurface );
 	    if ( coll.CollectionCount > 0 )
-		getDataTypefromCollection( datatypes, coll.Collections );
+		getDataTypesFromCollection( datatypes, coll.Collections );
 	}
     }
 
 
-    internal void getDatatTypesFromSeismicCollection( HashSet<string> datatypes, IEnumerable<SeismicCollection> seiscolls )
+    internal void getDataTypesFromSeismicCollection( HashSet<string> datatypes, IEnumerable<SeismicCollection> seiscolls )
     {
 	foreach ( var seiscoll in seiscolls )
 	{
@@ -120,12 +120,12 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    if ( seiscoll.SeismicLine2DCollectionCount > 0 )
 		datatypes.Add( sKey2DSeismic );
 	    if ( seiscoll.SeismicCollectionCount > 0 )
-		getDatatTypesFromSeismicCollection( datatypes, seiscoll.SeismicCollections );
+		getDataTypesFromSeismicCollection( datatypes, seiscoll.SeismicCollections );
 	}
     }
 
 
-    internal void getDatatTypesFromSurveyCollection( HashSet<string> datatypes, IEnumerable<SurveyCollection> survcolls )
+    internal void getDataTypesFromSurveyCollection( HashSet<string> datatypes, IEnumerable<SurveyCollection> survcolls )
     {
 	foreach ( var survcoll in survcolls )
 	{
@@ -134,9 +134,9 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    if ( survcoll.PolylineSetCount > 0 )
 		addPolylineTypes( datatypes, survcoll.PolylineSets );
 	    if ( survcoll.SeismicCollectionCount > 0 )
-		getDatatTypesFromSeismicCollection( datatypes, survcoll.SeismicCollections );
+		getDataTypesFromSeismicCollection( datatypes, survcoll.SeismicCollections );
 	    if ( survcoll.SurveyCollectionCount > 0 )
-		getDatatTypesFromSurveyCollection( datatypes, survcoll.SurveyCollections );
+		getDataTypesFromSurveyCollection( datatypes, survcoll.SurveyCollections );
 	}
     }
 
@@ -168,7 +168,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    }
 
 	    if ( interpcoll.CollectionCount > 0 )
-		getDataTypefromCollection( datatypes, interpcoll.Collections );
+		getDataTypesFromCollection( datatypes, interpcoll.Collections );
 	    if ( interpcoll.InterpretationCollectionCount > 0 )
 		getDataTypesFromInterpretationCollection( datatypes, interpcoll.InterpretationCollections );
 	}
@@ -184,7 +184,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     }
 
 
-    internal void getLooseDataTypeForPorjectColl( HashSet<string> datatypes, Collection coll )
+    internal void getLooseDataTypeForProjectColl( HashSet<string> datatypes, Collection coll )
     {
 	if ( coll == null ) return;
 
@@ -200,7 +200,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    datatypes.Add( sKeyWavelet );
 
 	foreach ( var subcoll in coll.Collections )
-	    getLooseDataTypeForPorjectColl( datatypes, subcoll );
+	    getLooseDataTypeForProjectColl( datatypes, subcoll );
     }
 
     internal void getPetrelDataTypePresent()
@@ -225,7 +225,7 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 		datatypes.Add( sKeyWavelet );
 
 	    foreach ( var coll in project_.Collections )
-		getLooseDataTypeForPorjectColl( datatypes, coll );
+		getLooseDataTypeForProjectColl( datatypes, coll );
 	}
 
 	if ( seisproj_ != null )
@@ -236,9 +236,9 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 		getDataTypesFromInterpretationCollection( datatypes, seisproj_.InterpretationCollections );
 
 	    if ( seisproj_.SeismicCollectionCount > 0 )
-		getDatatTypesFromSeismicCollection( datatypes, seisproj_.SeismicCollections );
+		getDataTypesFromSeismicCollection( datatypes, seisproj_.SeismicCollections );
 	    if ( seisproj_.SurveyCollectionCount > 0 )
-		getDatatTypesFromSurveyCollection( datatypes, seisproj_.SurveyCollections );
+		getDataTypesFromSurveyCollection( datatypes, seisproj_.SurveyCollections );
 	}
 
 	var packet = new NetworkRequestPacket.SimpleFiller().add(datatypes.ToArray()).get(reqid_);
@@ -408,9 +408,9 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
 	TreeInfo treeinfo = new TreeInfo( seisproj_, seisproj_.Name );
 
-	TreeInfo becoll = PrjInfoWorkPackage.findLooseObjsOfType( typeof(SeismicCollection), null );
-	if ( becoll != null )
-	    treeinfo.Add( becoll );
+	TreeInfo looseti = PrjInfoWorkPackage.findLooseObjsOfType( typeof(SeismicCollection), null );
+	if ( looseti != null )
+	    treeinfo.Add( looseti );
 
 	if ( seisproj_.SeismicCollections != null )
 	{
@@ -461,24 +461,24 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
     protected void addSeisCollInfo( TreeInfo treeinfo, SeismicCollection coll )
     {
-	TreeInfo behand = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
+	TreeInfo collti = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
 		                    null, SubTypes.NONE );
 
 	if ( hasSubColls(coll) )
 	{
 	    foreach ( var seiscoll in coll.SeismicCollections )
-		addSeisCollInfo( behand, seiscoll );
+		addSeisCollInfo( collti, seiscoll );
 	}
 	if ( coll.PointSetCount > 0)
 	{
 	    foreach ( PointSet seispts in coll.PointSets )
-		behand.add( seispts, seispts.Name, false, Utils.ZDomain.getType(seispts.Domain),
+		collti.add( seispts, seispts.Name, false, Utils.ZDomain.getType(seispts.Domain),
 			    seispts.Domain.UnitMeasurement, SubTypes.NONE );
 	}
 	if ( coll.PolylineSetCount > 0 )
 	{
 	    foreach ( PolylineSet seispls in coll.PolylineSets )
-		behand.add( seispls, seispls.Name, false, Utils.ZDomain.getType(seispls.Domain),
+		collti.add( seispls, seispls.Name, false, Utils.ZDomain.getType(seispls.Domain),
 			    seispls.Domain.UnitMeasurement, Utils.subTypeOf(seispls.Type) );
 	}
 	if ( coll.WaveletCount > 0 )
@@ -492,31 +492,31 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
     protected void addSurvCollInfo( TreeInfo treeinfo, SurveyCollection coll )
     {
-	TreeInfo behand = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
+	TreeInfo collti = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
 		                    null, SubTypes.NONE );
 
 	if ( hasSeisColls(coll) )
 	    foreach ( var seiscoll in coll.SeismicCollections )
-		addSeisCollInfo( behand, seiscoll );
+		addSeisCollInfo( collti, seiscoll );
 
 	if ( hasSubColls(coll) )
 	{
 	    foreach ( var subcoll in coll.SurveyCollections )
-		addSurvCollInfo( behand, subcoll );
+		addSurvCollInfo( collti, subcoll );
 	}
 
 	if ( coll.PointSetCount > 0)
 	{
-	    foreach ( PointSet wllog in coll.PointSets )
-		behand.add( wllog, wllog.Name, false, Utils.ZDomain.getType(wllog.Domain),
-			    wllog.Domain.UnitMeasurement, SubTypes.NONE );
+	    foreach ( PointSet ps in coll.PointSets )
+		collti.add( ps, ps.Name, false, Utils.ZDomain.getType(ps.Domain),
+			    ps.Domain.UnitMeasurement, SubTypes.NONE );
 	}
 
 	if ( coll.PolylineSetCount > 0 )
 	{
-	    foreach ( PolylineSet wlpts in coll.PolylineSets )
-		behand.add( wlpts, wlpts.Name, false, Utils.ZDomain.getType(wlpts.Domain),
-			    wlpts.Domain.UnitMeasurement, Utils.subTypeOf(wlpts.Type) );
+	    foreach ( PolylineSet pls in coll.PolylineSets )
+		collti.add( pls, pls.Name, false, Utils.ZDomain.getType(pls.Domain),
+			    pls.Domain.UnitMeasurement, Utils.subTypeOf(pls.Type) );
 	}
     }
 
@@ -540,12 +540,12 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
     internal void addLineSets( TreeInfo treeinfo )
     {
-	SeismicCollection seisint = treeinfo.obj_ as SeismicCollection;
-	if ( seisint != null )
+	SeismicCollection seiscoll = treeinfo.obj_ as SeismicCollection;
+	if ( seiscoll != null )
 	{
-	    if ( hasDirectLineSets(seisint) )
+	    if ( hasDirectLineSets(seiscoll) )
 	    {
-		foreach ( SeismicLine2DCollection lset in seisint.SeismicLine2DCollections )
+		foreach ( SeismicLine2DCollection lset in seiscoll.SeismicLine2DCollections )
 		    addLineSetInfo( treeinfo, lset );
 	    }
 	}
@@ -575,10 +575,10 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 
     internal void addCubes( TreeInfo treeinfo )
     {
-	SeismicCollection seisint = treeinfo.obj_ as SeismicCollection;
-	if ( seisint != null && seisint.SeismicCubes != null )
+	SeismicCollection seiscoll = treeinfo.obj_ as SeismicCollection;
+	if ( seiscoll != null && seiscoll.SeismicCubes != null )
 	{
-	    foreach ( SeismicCube sc in seisint.SeismicCubes )
+	    foreach ( SeismicCube sc in seiscoll.SeismicCubes )
 		treeinfo.add( sc, sc.Name, false, Utils.ZDomain.getType(sc.Domain),
 			      sc.Domain.UnitMeasurement, SubTypes.NONE );
 	}
@@ -601,9 +601,9 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	addCubes( treeinfo );
 	addLineSets( treeinfo );
 
-	TreeInfo pretsts = PrjInfoWorkPackage.findLooseObjsOfType( typeof(PrestackDataSet), null );
-	if ( pretsts != null )
-	    treeinfo.Add( pretsts );
+	TreeInfo prestackti = PrjInfoWorkPackage.findLooseObjsOfType( typeof(PrestackDataSet), null );
+	if ( prestackti != null )
+	    treeinfo.Add( prestackti );
 
 	addTreeInfo( ref treeinfo, seisproj_.InterpretationCollections );
 	return treeinfo;
@@ -613,22 +613,22 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     {
 	if (coll == null) return;
 
-	foreach ( SeismicLine2DCollection line2dinl in coll.SeismicLine2DCollections )
-	    list.Add( line2dinl );
-	foreach ( SeismicCollection line2dsc in coll.SeismicCollections )
-	    addLine2DColls( list, line2dsc );
+	foreach ( SeismicLine2DCollection lset in coll.SeismicLine2DCollections )
+	    list.Add( lset );
+	foreach ( SeismicCollection subcoll in coll.SeismicCollections )
+	    addLine2DColls( list, subcoll );
     }
 
 
     protected void addBoreholeCollectionInfo( TreeInfo treeinfo, BoreholeCollection coll )
     {
-	TreeInfo behand = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
+	TreeInfo collti = treeinfo.add( coll, coll.Name, false, Utils.ZDomain.Type.NONE,
 					null, SubTypes.NONE );
 
 	if ( hasSubColls(coll) )
 	{
 	    foreach ( BoreholeCollection subcoll in coll.BoreholeCollections )
-		addBoreholeCollectionInfo( behand, subcoll );
+		addBoreholeCollectionInfo( collti, subcoll );
 	}
     }
 
@@ -653,21 +653,21 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     internal TreeInfo getBoreholeCollectionTreeInfo()
     {
 	BoreholeCollection bhroot = wellroot_.HasBoreholeCollection ? wellroot_.BoreholeCollection : null;
-	TreeInfo becoll = PrjInfoWorkPackage.findLooseObjsOfType( typeof(BoreholeCollection), null );
-	if ( becoll != null && bhroot != null )
+	TreeInfo looseti = PrjInfoWorkPackage.findLooseObjsOfType( typeof(BoreholeCollection), null );
+	if ( looseti != null && bhroot != null )
 	{
 	    var wrbhcdroid = bhroot.Droid.ToString();
-	    becoll.RemoveAll( delegate(TreeInfo itm) { return itm.droid_ == wrbhcdroid; } );
-	    if ( becoll.Count < 1 )
-		becoll = null;
+	    looseti.RemoveAll( delegate(TreeInfo itm) { return itm.droid_ == wrbhcdroid; } );
+	    if ( looseti.Count < 1 )
+		looseti = null;
 	}
 
-	if ( bhroot == null && becoll == null ) return null;
+	if ( bhroot == null && looseti == null ) return null;
 
 	TreeInfo treeinfo = new TreeInfo( (object)wellroot_, "Wells", "", false, Utils.ZDomain.Type.NONE,
 					  null, SubTypes.NONE );
 	addBoreholeCollectionInfo( treeinfo, bhroot );
-	TreeInfo rettreeinfo = becoll == null ? treeinfo : becoll;
+	TreeInfo rettreeinfo = looseti == null ? treeinfo : looseti;
 	if ( rettreeinfo != treeinfo ) rettreeinfo.Add( treeinfo );
 	return rettreeinfo;
     }

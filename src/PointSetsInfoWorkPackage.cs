@@ -21,7 +21,7 @@ namespace galvoVan
 
         protected override bool doInit()
         {
-            if ( !PointSetInit() )
+            if ( !pointSetInit() )
                 return false;
 
             if ( req_ == list_arg )
@@ -213,18 +213,18 @@ namespace galvoVan
             if ( seisroot != null && seisroot.Count > 0 )
                 coll.Add( seisroot );
 
-            TreeInfo sucolls = PrjInfoWorkPackage.findLooseObjsOfType( 
+            TreeInfo survcolls = PrjInfoWorkPackage.findLooseObjsOfType( 
                 seisproj_.SurveyCollections.GetType(), null );
-            TreeInfo suinps = PrjInfoWorkPackage.findLooseObjsOfType(
+            TreeInfo seiscolls = PrjInfoWorkPackage.findLooseObjsOfType(
                 seisproj_.SeismicCollections.GetType(), null );
-            TreeInfo inollcs = PrjInfoWorkPackage.findLooseObjsOfType(
+            TreeInfo interpcolls = PrjInfoWorkPackage.findLooseObjsOfType(
                 seisproj_.InterpretationCollections.GetType(), null );
-            if ( sucolls != null && sucolls.Count > 0 )
-                coll.Add( sucolls );
-            else if ( suinps != null && suinps.Count > 0 )
-                coll.Add( suinps );
-            else if ( inollcs != null && inollcs.Count > 0 )
-                coll.Add( inollcs );
+            if ( survcolls != null && survcolls.Count > 0 )
+                coll.Add( survcolls );
+            else if ( seiscolls != null && seiscolls.Count > 0 )
+                coll.Add( seiscolls );
+            else if ( interpcolls != null && interpcolls.Count > 0 )
+                coll.Add( interpcolls );
             return coll;
         }
 
@@ -257,7 +257,7 @@ namespace galvoVan
         }
 
 
-        internal TreeInfo getPointSetFromSeismicCollecitonTreeInfo()
+        internal TreeInfo getPointSetFromSeismicCollectionTreeInfo()
         {
             if ( collection_ == null )
                 return null;
@@ -351,7 +351,7 @@ namespace galvoVan
             if ( isPointsSet() )
             { 
                 TreeInfo scptscoll = getPointSetFromSurveyCollectionTreeInfo();
-                TreeInfo sciptscoll = getPointSetFromSeismicCollecitonTreeInfo();
+                TreeInfo sciptscoll = getPointSetFromSeismicCollectionTreeInfo();
             
                 if ( pscoll != null )
                 {

@@ -20,7 +20,7 @@ namespace galvoVan
 
         protected override bool doInit()
         {
-            if ( !PointSetInit() )
+            if ( !pointSetInit() )
                 return false;
 
             if ( !getDroid( nextArg(), out droid_, true ) )
@@ -50,34 +50,34 @@ namespace galvoVan
             IEnumerator<Slb.Ocean.Geometry.Point3> pts;
             getData( out pts, curplindex_ );
 
-            List<double> pointsX_ = new List<double>();
-            List<double> pointsY_ = new List<double>();
-            List<double> pointsZ_ = new List<double>();
+            List<double> pointsx = new List<double>();
+            List<double> pointsy = new List<double>();
+            List<double> pointsz = new List<double>();
 
             while ( pts.MoveNext() )
             {
                 Slb.Ocean.Geometry.Point3 pt3 = pts.Current;
-                pointsX_.Add( pt3.X );
-                pointsY_.Add( pt3.Y );
+                pointsx.Add( pt3.X );
+                pointsy.Add( pt3.Y );
 
                 double z = pt3.Z;
                 z = Utils.Num.isUdf( z ) ? z : -z;
-                pointsZ_.Add( z );
+                pointsz.Add( z );
             }
 
-            int noOfPoints_ = pointsX_.Count;
+            int nrpoints = pointsx.Count;
             NetworkRequestPacket.RawFiller ret = new NetworkRequestPacket.RawFiller(
-                NetworkRequestPacket.RawFiller.sizeFor( noOfPoints_ ) +
-                NetworkRequestPacket.RawFiller.sizeFor( pointsX_.ToArray() ) +
-                NetworkRequestPacket.RawFiller.sizeFor( pointsY_.ToArray() ) +
-                NetworkRequestPacket.RawFiller.sizeFor( pointsZ_.ToArray() ) );
+                NetworkRequestPacket.RawFiller.sizeFor( nrpoints ) +
+                NetworkRequestPacket.RawFiller.sizeFor( pointsx.ToArray() ) +
+                NetworkRequestPacket.RawFiller.sizeFor( pointsy.ToArray() ) +
+                NetworkRequestPacket.RawFiller.sizeFor( pointsz.ToArray() ) );
 
             int ptr = ret.startPos();
 
-            ret.putAt( ref ptr, noOfPoints_ );
-            ret.putAt( ref ptr, pointsX_.ToArray() );
-            ret.putAt( ref ptr, pointsY_.ToArray() );
-            ret.putAt( ref ptr, pointsZ_.ToArray() );
+            ret.putAt( ref ptr, nrpoints );
+            ret.putAt( ref ptr, pointsx.ToArray() );
+            ret.putAt( ref ptr, pointsy.ToArray() );
+            ret.putAt( ref ptr, pointsz.ToArray() );
 
             putPacket( ret, islast );
         }

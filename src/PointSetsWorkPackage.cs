@@ -44,7 +44,7 @@ namespace galvoVan
             return objtyp_ == pointsetstr_;
         }
 
-        internal bool PointSetInit()
+        internal bool pointSetInit()
         {
             seisroot_ = Slb.Ocean.Petrel.DomainObject.Seismic.SeismicRoot.Get( Slb.Ocean.Petrel.PetrelProject.PrimaryProject );
 

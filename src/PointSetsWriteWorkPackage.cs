@@ -34,7 +34,7 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 
     override protected bool doInit()
     {
-	if ( !PointSetInit() )
+	if ( !pointSetInit() )
 	    return false;
 
 	string argstr = nextArg();
@@ -52,7 +52,7 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 	return Utils.getFirst<SeismicCollection>(seisproj_.SeismicCollections);
     }
 
-    internal bool getSeismicCollectionFromdroid()
+    internal bool getSeismicCollectionFromDroid()
     {
 	string droid = null;
 	if ( haveParsLeft(3) )

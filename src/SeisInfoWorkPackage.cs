@@ -605,15 +605,15 @@ internal class SeisInfoWorkPackage : SeisWorkPackage
 		iter.MoveNext();
 		SeismicLine2D line = iter.Current;
 
-		float known = (float)(-line.FirstSampleAt);
-		float knownstop = (float)(-line.FirstSampleAt + (line.NumSamplesJK.J-1)*line.SamplingRate);
+		float startonline = (float)(-line.FirstSampleAt);
+		float stoponline = (float)(-line.FirstSampleAt + (line.NumSamplesJK.J-1)*line.SamplingRate);
 		float steponline = (float)line.SamplingRate;
 		if ( itl==0 || steponline < trcintv.step_ )
 		    trcintv.step_ = steponline;
-		if ( itl==0 || known < trcintv.start_ )
-		    trcintv.start_ = known;
-		if ( itl==0 || knownstop > trcintv.stop_ )
-		    trcintv.stop_ = knownstop;
+		if ( itl==0 || startonline < trcintv.start_ )
+		    trcintv.start_ = startonline;
+		if ( itl==0 || stoponline > trcintv.stop_ )
+		    trcintv.stop_ = stoponline;
 
 		int nrtrcs = line.TraceCount;
 		Point2 pt1 = line.TracePositionAtIndex( 0 );

@@ -82,8 +82,8 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 
         IEnumerable<ITrace> selected_trcs = trcs.Take(crlnrs + inlnrs).Skip(inlnrs);
 
-	int iii = 0;
-	int ccc = 0;
+	int inl = 0;
+	int crl = 0;
 	List<int> cdpnums  = new List<int>();
 	List<int> inlcdps = new List<int>();
 
@@ -96,9 +96,9 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 
 	    if (uniquevals.Count() == 1 && uniquevals.Contains(0)) continue;
 
-	    Utils.Lattice.getInlCrlFromIJ( latt_, starti+trc.I, startj+trc.J, out iii,out ccc);
-	    inlcdps.Add(iii);
-	    cdpnums.Add(ccc);
+	    Utils.Lattice.getInlCrlFromIJ( latt_, starti+trc.I, startj+trc.J, out inl,out crl);
+	    inlcdps.Add(inl);
+	    cdpnums.Add(crl);
         }
 	int ncol = odsps.crlrg_.size();
 	int nrt = inlcdps.Count;
@@ -160,19 +160,19 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 	// find coordinate of sub cube to read
         Point3 orig = cube_.Origin;
 	cubeminijk_ = new Index3(0,0,0);
-	int inl, crl;
-	if( Utils.Lattice.getIJFromXY( latt_, orig.X, orig.Y, out inl, out crl ) == null )
+	int i, j;
+	if( Utils.Lattice.getIJFromXY( latt_, orig.X, orig.Y, out i, out j ) == null )
 	{
-	    cubeminijk_.I = inl;
-	    cubeminijk_.J = crl;
+	    cubeminijk_.I = i;
+	    cubeminijk_.J = j;
 	}
 
 	Index3 subcubeminijk = new Index3( cubeminijk_.I, cubeminijk_.J, cubeminijk_.K );
 	if( Utils.Lattice.getIJFromInlCrl( latt_, cs_.inlrg_.start_, cs_.crlrg_.start_,
-		    out inl, out crl ) == null )
+		    out i, out j ) == null )
 	{
-	    subcubeminijk.I = (inl - cubeminijk_.I);
-	    subcubeminijk.J = (crl - cubeminijk_.J);
+	    subcubeminijk.I = (i - cubeminijk_.I);
+	    subcubeminijk.J = (j - cubeminijk_.J);
 	}
 
 	subcubeminijk.K = cs.zrg_.nearestIndex( cs_.zrg_.start_ );
@@ -182,10 +182,10 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 					   subcubeminijk.K + cubenrijk.K -1 );
 
 	if( Utils.Lattice.getIJFromInlCrl( latt_, cs_.inlrg_.stop_, cs_.crlrg_.stop_, 
-		    out inl, out crl ) == null )
+		    out i, out j ) == null )
 	{
-	    subcubemaxijk.I = (inl - cubeminijk_.I);
-	    subcubemaxijk.J = (crl - cubeminijk_.J);
+	    subcubemaxijk.I = (i - cubeminijk_.I);
+	    subcubemaxijk.J = (j - cubeminijk_.J);
 	}
 
 	subcubemaxijk.K = cs.zrg_.nearestIndex( cs_.zrg_.stop_ );
@@ -217,17 +217,17 @@ internal class SeisReadWorkPackage : SeisWorkPackage
         NetworkRequestPacket pckt = getNextIncomingPacket();
 	if ( pckt == null ) return;
 
-        NetworkRequestPacket.Interpreter dum = new NetworkRequestPacket.Interpreter( pckt );
-	int[] inlnrs = dum.getIntArr();
-	int[] crlnrs = dum.getIntArr();
-	int[] inlcnts, crlcnts;
+        NetworkRequestPacket.Interpreter interp = new NetworkRequestPacket.Interpreter( pckt );
+	int[] inlnrs = interp.getIntArr();
+	int[] crlnrs = interp.getIntArr();
+	int[] iidxs, jidxs;
 
 	string	msg = Utils.Lattice.getIJFromInlCrl( latt_,
-		inlnrs, crlnrs, out inlcnts, out crlcnts );
+		inlnrs, crlnrs, out iidxs, out jidxs );
 
 	if ( msg != null ) { workFailure( msg ); return; }
 
-	int nrtrcs = inlcnts.Length;
+	int nrtrcs = iidxs.Length;
 	int nrsamp = subcube_.MaxIJK.K - subcube_.MinIJK.K + 1;
 	float[][] trcsdata = new float[nrtrcs][];
 	int[] trcinls = new int[nrtrcs];
@@ -237,8 +237,8 @@ internal class SeisReadWorkPackage : SeisWorkPackage
 	int nrawtraces = 0;
 	for( int idx=0; idx < nrtrcs; idx++ )
 	{
-	    ijk.I = inlcnts[idx] - cubeminijk_.I;
-	    ijk.J = crlcnts[idx] - cubeminijk_.J;
+	    ijk.I = iidxs[idx] - cubeminijk_.I;
+	    ijk.J = jidxs[idx] - cubeminijk_.J;
 
 	    float[] trcdat = new float[nrsamp];
 	    try {
@@ -285,11 +285,11 @@ internal class SeisReadWorkPackage : SeisWorkPackage
         NetworkRequestPacket pckt = getNextIncomingPacket();
 	if ( pckt == null ) return;
 
-	NetworkRequestPacket.Interpreter dum = new NetworkRequestPacket.Interpreter( pckt );
-	dum.getIntArr(); // don't need inl/cdps
+	NetworkRequestPacket.Interpreter interp = new NetworkRequestPacket.Interpreter( pckt );
+	interp.getIntArr(); // don't need inl/cdps
 
 
-	int[] cdps = dum.getIntArr();
+	int[] cdps = interp.getIntArr();
 	int totalnrtrcs = cdps.Length;
 	int nrsamp = line_.NumSamplesJK.J; 
 	int nrworkingtrcs = 0;
@@ -434,10 +434,10 @@ internal class SeisReadWorkPackage : SeisWorkPackage
         NetworkRequestPacket pckt = getNextIncomingPacket();
 	if ( pckt == null ) return;
 
-        NetworkRequestPacket.Interpreter dum =
+        NetworkRequestPacket.Interpreter interp =
 	    new NetworkRequestPacket.Interpreter( pckt );
-	double gatherx = dum.getDouble();
-	double gathery = dum.getDouble();
+	double gatherx = interp.getDouble();
+	double gathery = interp.getDouble();
 
 	Point2 gatherpos = new Point2( gatherx, gathery );
 	int gatherindex = -1;

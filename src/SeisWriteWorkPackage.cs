@@ -95,21 +95,21 @@ internal class SeisWriteWorkPackage : SeisWorkPackage
 		    SeismicCollection curcollection = getSeismicCollectionForStorage();
 		    transaction.Lock( curcollection );
 
-		    Type vauetyp = typeof( float );
+		    Type valuetype = typeof( float );
 		    Range1<double> valrg = new Range1<double>( double.MinValue, double.MaxValue );
 		    if ( !parissurvey )
 		    {
 			if ( !curcollection.CanCreateSeismicCube(cube_) )
 			    return workFailure( "Unable to add the new cube to the chosen one" );
 
-			currcube_ = curcollection.CreateSeismicCube(cube_, vauetyp, coltemplate, valrg );
+			currcube_ = curcollection.CreateSeismicCube(cube_, valuetype, coltemplate, valrg );
 		    }
 		    else
 		    {
 			if ( !curcollection.CanCreateSeismicCube(coll_.SpatialLattice, zsi.start_, zsi.size(), zsi.step_) )
 			    return workFailure( "Unable to create the cube in this collection" );
 
-			currcube_ = curcollection.CreateSeismicCube(coll_.SpatialLattice, startz, nrsamples_, zsi.step_, vauetyp, dom, coltemplate,valrg);
+			currcube_ = curcollection.CreateSeismicCube(coll_.SpatialLattice, startz, nrsamples_, zsi.step_, valuetype, dom, coltemplate,valrg);
 		    }
 
 		    currcube_.Name = cubenms[cidx];
@@ -180,11 +180,11 @@ internal class SeisWriteWorkPackage : SeisWorkPackage
 		transaction.Lock( curcollection );
 
 		Range1<double> valrg = new Range1<double>( -1e39, 1e39 );
-		Type vauetyp = typeof( float );
+		Type valuetype = typeof( float );
 		if ( !curcollection.CanCreateSeismicLine2DCollection() )
 		    return workFailure( "Unable to create the line in this collection" );
 
-		lset_ = curcollection.CreateSeismicLine2DCollection( linenm, polyline, linenrs, trcnrs, imp, startz, zsi.step_, vauetyp, dom, coltemplate, valrg );
+		lset_ = curcollection.CreateSeismicLine2DCollection( linenm, polyline, linenrs, trcnrs, imp, startz, zsi.step_, valuetype, dom, coltemplate, valrg );
 		IEnumerator<SeismicLine2D> enumerator = lset_.GetEnumerator();
 		if ( enumerator.MoveNext() )
 		    line_ = enumerator.Current;

@@ -15,7 +15,7 @@ public class SharedLib
 
     [DllImport("kernel32.dll", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]
-    static extern bool FreeLibrary(IntPtr lpPathName);
+    static extern bool FreeLibrary(IntPtr hLibModule);
 
     public  enum FeatureNm
     {

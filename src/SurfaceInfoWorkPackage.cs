@@ -29,7 +29,7 @@ namespace galvoVan
 
 	protected override bool doInit()
 	{
-	    if ( !SurfaceInit() )
+	    if ( !surfaceInit() )
 		return false;
 
 	    if ( req_ == list_arg )
@@ -136,9 +136,9 @@ namespace galvoVan
 		Utils.Lattice.getInlCrlFromIJ( lattice, sample.I, sample.J, out inl, out crl );
 		inlnrs[idx] = inl;
 		crlnrs[idx] = crl;
-		float sammy = (float)sample.Value;
-		Utils.Num.getPropVal( sammy, out sammy );
-		samples[idx] = Utils.Num.isUdf( sammy ) ? sammy : -sammy;
+		float zval = (float)sample.Value;
+		Utils.Num.getPropVal( zval, out zval );
+		samples[idx] = Utils.Num.isUdf( zval ) ? zval : -zval;
 		idx++;
 	    }
 
@@ -441,13 +441,13 @@ namespace galvoVan
 
 	//---- fault stickset stuff -----------------------
     
-	void addFaultInterPretationCollectionTreeInfo( TreeInfo treeinfo, InterpretationCollection coll )
+	void addFaultInterpretationCollectionTreeInfo( TreeInfo treeinfo, InterpretationCollection coll )
 	{
 	    TreeInfo newtreeinfo = treeinfo.add( coll, coll.Name );
 	    if ( coll.InterpretationCollections!=null && coll.InterpretationCollectionCount > 0 )
 	    {
 		foreach ( InterpretationCollection subcoll in coll.InterpretationCollections )
-		    addFaultInterPretationCollectionTreeInfo( newtreeinfo, subcoll );
+		    addFaultInterpretationCollectionTreeInfo( newtreeinfo, subcoll );
 	    }
 
 	    foreach ( PolylineSet flsls in coll.PolylineSets)
@@ -500,7 +500,7 @@ namespace galvoVan
 	    TreeInfo ti = new TreeInfo( seisroot_, "Faults from Seismic root", "", false, Utils.ZDomain.Type.NONE, null );
 	    foreach ( InterpretationCollection intcoll in seisroot_.InterpretationCollections )
 	    {
-		addFaultInterPretationCollectionTreeInfo( ti, intcoll );
+		addFaultInterpretationCollectionTreeInfo( ti, intcoll );
 	    }
 
 	    if ( ti.Count <= 0 ) return null;
@@ -513,7 +513,7 @@ namespace galvoVan
 	    TreeInfo ti = new TreeInfo( seisproj_, seisproj_.Name );
 	    foreach ( InterpretationCollection intcoll in seisproj_.InterpretationCollections )
 	    {
-		addFaultInterPretationCollectionTreeInfo( ti, intcoll );
+		addFaultInterpretationCollectionTreeInfo( ti, intcoll );
 	    }
 
 	    if ( seisproj_.SeismicCollections!=null )

@@ -34,7 +34,7 @@ internal class SurfaceReadWorkPackage : SurfaceWorkPackage
 
     protected override bool doInit()
     {
-	if ( !SurfaceInit() )
+	if ( !surfaceInit() )
 	    return false;
 
 	if ( !getDroid(nextArg(),out droid_,true) )

@@ -62,7 +62,7 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
     internal			SurfaceWorkPackage( DataAccessContext ct )
 				: base(ct)				{}
 
-    internal bool SurfaceInit()
+    internal bool surfaceInit()
     {
 	seisroot_ = SeismicRoot.Get( PetrelProject.PrimaryProject );
 	if ( seisroot_ == null )
@@ -263,8 +263,8 @@ internal abstract class SurfaceWorkPackage : DataAccessWorkPackage
 		IEnumerator lineenum
 		    = ((SeismicLine2DCollection)collenum.Current).GetEnumerator();
 		lineenum.MoveNext();
-		SeismicLine2D lnset = (SeismicLine2D)lineenum.Current;
-		if ( lnset.Droid == l2d.Droid )
+		SeismicLine2D line = (SeismicLine2D)lineenum.Current;
+		if ( line.Droid == l2d.Droid )
 		    ret = hip;
 	    }
 

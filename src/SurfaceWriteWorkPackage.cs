@@ -64,7 +64,7 @@ namespace galvoVan
 
         protected override bool doInit()
         {
-            if (!SurfaceInit())
+            if (!surfaceInit())
                 return false;
 
 
@@ -119,7 +119,7 @@ namespace galvoVan
             return (SeismicCollection)Utils.getFirst(seisproj_.SeismicCollections);
         }
 
-        internal bool getSeismicCollectionFromdroid()
+        internal bool getSeismicCollectionFromDroid()
         {
             string seiscolldroid = null;
 
@@ -167,21 +167,21 @@ namespace galvoVan
                 if (haveParsLeft(4))
                     newname_ = nextArg();
 
-                if (!getSeismicCollectionFromdroid())
+                if (!getSeismicCollectionFromDroid())
                 {
                     workFailure("Cannot obtain a valid seismic collection");
                     return;
                 }
 
-                string is2dflag = haveParsLeft(2) ? nextArg() : "";
-                bool is2d = is2dflag == hor3dstr_;
+                string hortype = haveParsLeft(2) ? nextArg() : "";
+                bool is3d = hortype == hor3dstr_;
 
                 zdomain_ = Utils.ZDomain.getDomain(nextArg());
 
                 newfoldernm_ = nextArg();
 
                 
-                if (is2d)
+                if (is3d)
                     worker_ = new WorkPackage.Worker(writeHor3DGeometry);
                 else
                     worker_ = new WorkPackage.Worker(writeHor2DGeometry);
@@ -304,18 +304,18 @@ namespace galvoVan
                 if (interpcoll_ != null)
                 {
                     trans.Lock(interpcoll_);
-                    InterpretationCollection collection_ = getInterpCollectionForStorage();
-                    trans.Lock(collection_);
+                    InterpretationCollection storagecoll = getInterpCollectionForStorage();
+                    trans.Lock(storagecoll);
 
-                    HorizonInterpretation hi3d = collection_.CreateHorizonInterpretation(newname_, zdomain_);
+                    HorizonInterpretation hi3d = storagecoll.CreateHorizonInterpretation(newname_, zdomain_);
                     newobjdroidstr_ = hi3d.Droid.ToString();
                     HorizonInterpretation3D hi = hi3d.CreateHorizonInterpretation3D(seiscoll_);
                     newhor3droidstr_ = hi.Droid.ToString();
                     IRegularHeightField field = hi.RegularHeightField;
                     for (int il = is_.Count, idx = 0; idx < il; idx++)
                     {
-                        float udf = (float)depthvals_[idx];
-                        field[is_[idx], js_[idx]] = Utils.Num.isUdf(udf) ? double.NaN : -udf;
+                        float val = (float)depthvals_[idx];
+                        field[is_[idx], js_[idx]] = Utils.Num.isUdf(val) ? double.NaN : -val;
 
                     }
                     trans.Commit();
@@ -329,9 +329,9 @@ namespace galvoVan
             if (firstpacket_)
             {
                 newname_ = nextArg();
-                string is2dflag = haveParsLeft(1) ? nextArg() : "";
-                bool is2d = is2dflag == hor3dstr_;
-                if (is2d)
+                string hortype = haveParsLeft(1) ? nextArg() : "";
+                bool is3d = hortype == hor3dstr_;
+                if (is3d)
                     worker_ = new WorkPackage.Worker(writeHorizonProperty3D);
                 else
                     worker_ = new WorkPackage.Worker(writeHorizonProperty2D);
@@ -418,8 +418,8 @@ namespace galvoVan
 
                 for (int il = is_.Count, idx = 0; idx < il; idx++)
                 {
-                    float udf = (float)depthvals_[idx];
-                    hprop[is_[idx], js_[idx]] = Utils.Num.isUdf(udf) ? double.NaN : udf;
+                    float val = (float)depthvals_[idx];
+                    hprop[is_[idx], js_[idx]] = Utils.Num.isUdf(val) ? double.NaN : val;
                     
                 }
                 trans.Commit();
@@ -599,9 +599,9 @@ namespace galvoVan
             using (Slb.Ocean.Core.ITransaction trans = Slb.Ocean.Core.DataManager.NewTransaction())
             {
                 trans.Lock(interpcoll_);
-                InterpretationCollection collection_ = getInterpCollectionForStorage();
-                trans.Lock(collection_);
-                FaultInterpretation fi = collection_.CreateFaultInterpretation(newname_, zdomain_);
+                InterpretationCollection storagecoll = getInterpCollectionForStorage();
+                trans.Lock(storagecoll);
+                FaultInterpretation fi = storagecoll.CreateFaultInterpretation(newname_, zdomain_);
                 newobjdroidstr_ = fi.Droid.ToString();
                 fi.SetPolylines(faultsspolylines_);
                 trans.Commit();

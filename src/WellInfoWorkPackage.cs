@@ -274,7 +274,7 @@ namespace galvoVan
                     continue;
 
                 List<string> mrkers = new List<string>();
-                foreach ( Marker mrker in getAllMakersForBorehole() )
+                foreach ( Marker mrker in getAllMarkersForBorehole() )
                 {
                     string mrkername = markerName( mrker );
                     if ( !mrkers.Contains(mrkername))
@@ -507,7 +507,7 @@ namespace galvoVan
             putStringListPkt( uwis );
         }
 
-        protected List<Marker> getAllMakersForBorehole()
+        protected List<Marker> getAllMarkersForBorehole()
         {
             List<Marker> markers = new List<Marker>();
             IEnumerable<MarkerCollection> markercolls = wellroot_.MarkerCollections;
@@ -528,7 +528,7 @@ namespace galvoVan
         protected string getSimilarMarker( Marker inpmrkr )
         {
             MarkerCollection inpmc = inpmrkr.MarkerCollection;
-            List<Marker> allmrkers = getAllMakersForBorehole();
+            List<Marker> allmrkers = getAllMarkersForBorehole();
 
             // First try in same collections
             for ( int isstage1=0; isstage1<2; isstage1++ )
