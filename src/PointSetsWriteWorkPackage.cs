@@ -189,12 +189,12 @@ class PointSetsWriteWorkPackage : PointSetsWorkPackage
 		SurveyCollection survcoll = null;
 		bool isdefaultfolder = string.IsNullOrEmpty(newfoldernm_);
 
-		foreach ( SurveyCollection SurvCol in seisproj_.SurveyCollections )
+		foreach ( SurveyCollection curcoll in seisproj_.SurveyCollections )
 		{
-		    if ( (isdefaultfolder && SurvCol.Name == "PointSet")
-		      || SurvCol.Name == newfoldernm_ )
+		    if ( (isdefaultfolder && curcoll.Name == "PointSet")
+		      || curcoll.Name == newfoldernm_ )
 		    {
-			survcoll = SurvCol;
+			survcoll = curcoll;
 			break;
 		    }
 		}

@@ -169,14 +169,14 @@ namespace galvoVan
 	    int startcrl = Utils.Num.NINT(cc[0]);
 	    int stopinl = Utils.Num.NINT(ii[1]);
 	    int stopcrl = Utils.Num.NINT(cc[1]);
-	    double fstp = nri > 1 ? (ii[1]-ii[0]) / (nri-1) : 1;
-	    double crlstep = nrc > 1 ? (cc[1]-cc[0]) / (nrc-1) : 1;
-	    int inlstep = Utils.Num.NINT(fstp);
+	    double finlstep = nri > 1 ? (ii[1]-ii[0]) / (nri-1) : 1;
+	    double fcrlstep = nrc > 1 ? (cc[1]-cc[0]) / (nrc-1) : 1;
+	    int inlstep = Utils.Num.NINT(finlstep);
 	    if ( inlstep == 0 ) inlstep = 1;
-	    int crl_step = Utils.Num.NINT(crlstep);
-	    if ( crl_step == 0 ) crl_step = 1;
+	    int crlstep = Utils.Num.NINT(fcrlstep);
+	    if ( crlstep == 0 ) crlstep = 1;
 	    inlrg = new IntStepInterval( startinl, stopinl, inlstep );
-	    crlrg = new IntStepInterval( startcrl, stopcrl, crl_step );
+	    crlrg = new IntStepInterval( startcrl, stopcrl, crlstep );
 	    return true;
 	}
 
