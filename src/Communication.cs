@@ -117,7 +117,7 @@ namespace galvoVan
 	{
 	    int bytnr = bytes == null ? 0 : bytes.Length;
 	    int totalsz = bytnr + header_nrbytes;
-	    int strmodnr = ( bytnr > 0 && isstring ) ? 4 : 0; // for string length for client
+	    int strmodnr = isstring ? 4 : 0; // for string length for client
 	    totalsz += strmodnr;
 	    if ( buf_ == null || buf_.Length != totalsz )
 	    {

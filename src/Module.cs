@@ -90,7 +90,7 @@ namespace galvoVan
 	    {
 		string dirnm = Path.GetTempPath();
 		DateTime dt = DateTime.Now;
-		string add = dt.ToString("d-dd-mm-yyyy-HH-mm");
+		string add = dt.ToString("dd-MM-yyyy-HH-mm");
 		msghandler_ = new FileMessageHandler( dirnm + "Petrel_" + add + ".log" );
 	    }
 	    else

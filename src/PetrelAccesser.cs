@@ -32,28 +32,29 @@ namespace galvoVan {
 
 
 	private void handleLoggerQueue() {
+	    List<Tuple<bool,string,bool>> logentries;
 	    lock( loggerentrieslock_ ) {
 		// a popup's modal loop runs this again: take the entries before showing them
-		List<Tuple<bool,string,bool>> logentries = new List<Tuple<bool,string,bool>>( loggerentries_ );
+		logentries = new List<Tuple<bool,string,bool>>( loggerentries_ );
 		loggerentries_.Clear();
-		foreach( Tuple<bool,string,bool> logentry in logentries ) {
-		    string str = logentry.Item2;
-		    if( String.IsNullOrWhiteSpace( str ) )
-			continue;
+	    }
+	    foreach( Tuple<bool,string,bool> logentry in logentries ) {
+		string str = logentry.Item2;
+		if( String.IsNullOrWhiteSpace( str ) )
+		    continue;
 
-		    bool err = logentry.Item1;
-		    bool popup = logentry.Item3;
-		    if( err ) {
-			if( popup )
-			    PetrelLogger.ErrorBox( str );
-			else
-			    PetrelLogger.Error( str );
-		    } else {
-			if( popup )
-			    PetrelLogger.InfoBox( str );
-			else
-			    PetrelLogger.Info( str );
-		    }
+		bool err = logentry.Item1;
+		bool popup = logentry.Item3;
+		if( err ) {
+		    if( popup )
+			PetrelLogger.ErrorBox( str );
+		    else
+			PetrelLogger.Error( str );
+		} else {
+		    if( popup )
+			PetrelLogger.InfoBox( str );
+		    else
+			PetrelLogger.Info( str );
 		}
 	    }
 	}

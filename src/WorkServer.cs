@@ -26,6 +26,7 @@ internal class WorkServer
     int					curwpnr_ = -1;
     List<NetworkRequestPacket>		outboundpackets_ = new List<NetworkRequestPacket>();
     object 				outboundpacketslock_ = new object();
+    volatile bool			quitting_;
 
 
     internal delegate void quitNotif( WorkServer ws );
@@ -45,7 +46,7 @@ internal class WorkServer
 
     internal bool isOK()
     {
-	return tcpclient_ != null && tcpclient_.Connected;
+	return !quitting_ && tcpclient_ != null && tcpclient_.Connected;
     }
 
     internal string name()
@@ -163,6 +164,10 @@ internal class WorkServer
 
     internal void quit()
     {
+	quitting_ = true;	// the network thread leaves go() before the client goes
+	if ( thread_ != null && inMainThread() )
+	    thread_.Join();
+
 	if ( tcpclient_ != null )
 	{
 	    tcpclient_.Close();
@@ -170,9 +175,6 @@ internal class WorkServer
 	}
 
 	quitnotif_( this );
-
-	if ( thread_ != null )
-	    thread_.Join();
     }
 
 
@@ -186,17 +188,11 @@ internal class WorkServer
 	    bool anyaction = false;
 	    sendPackets( ref anyaction );
 	    if ( !isOK() )
-	    {
-		tcpclient_ = null;
 		break;
-	    }
 
 	    receivePackets( ref anyaction );
 	    if ( !isOK() )
-	    {
-		tcpclient_ = null;
 		break;
-	    }
 
 	    if ( !anyaction )
 	    {
@@ -206,16 +202,14 @@ internal class WorkServer
 		if ( cycles_unchecked == 1000 ) // approx 5s
 		{
 		    if ( Utils.Network.isDisconnected( tcpclient_ ) )
-		    {
-			tcpclient_ = null;
 			break;
-		    }
                     cycles_unchecked = 0;
                 }
 	    }
 	}
 
 	cycles_unchecked = 0;
+	quit();
     }
 
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Slb.Ocean.Petrel;
 using Xunit;
 
@@ -36,6 +37,15 @@ namespace galvoVan
 			for ( int i=0; i<100 && logged == null; i++ ) System.Threading.Thread.Sleep( 50 );
 			PetrelLogger.Logged -= onlog;
 			Assert.Contains( "[alroRio's Data Access for OpendTect]", logged );
+
+			bool loggedduringpopup = false;	// a worker thread logs while a popup is up
+			onlog = msg => { if ( msg.StartsWith( "[ErrorBox] Popup" ) )
+				loggedduringpopup = Task.Run( () => Module.petrelaccesser_.addLogMsg( false, "Worker", false ) ).Wait( 2000 ); };
+			PetrelLogger.Logged += onlog;
+			Module.petrelaccesser_.addLogMsg( true, "Popup", true );
+			for ( int i=0; i<100 && !loggedduringpopup; i++ ) System.Threading.Thread.Sleep( 50 );
+			PetrelLogger.Logged -= onlog;
+			Assert.True( loggedduringpopup );
 		}
 
 		[Fact]
@@ -47,6 +57,7 @@ namespace galvoVan
 				FileInfo log = new DirectoryInfo( Path.GetTempPath() ).GetFiles( "Petrel_*.log" )
 					.OrderBy( fi => fi.LastWriteTime ).Last();
 				Assert.True( DateTime.Now - log.LastWriteTime < TimeSpan.FromMinutes( 1 ) );
+				Assert.StartsWith( "Petrel_" + DateTime.Now.ToString( "dd-MM-yyyy-" ), log.Name );
 				using ( var rd = new StreamReader( new FileStream( log.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) ) )
 					Assert.Contains( "listening on TCP port " + Communication.portNr(), rd.ReadToEnd() );
 				f_.onUI( () => new Module().Disintegrate() );
@@ -88,6 +99,24 @@ namespace galvoVan
 				Environment.SetEnvironmentVariable( "DTECT_TEST_ALLOW_MT_PETREL_ACCESS", null );
 				f_.onUI( () => { Module.stop(); Module.start(); } );
 			}
+		}
+
+		[Fact]
+		public void connectionLeftByOpendTectIsClosedAndDropped()
+		{
+			PetrelAccesser pa = Module.petrelaccesser_;
+			OD od = new OD();
+			WorkServer ws;
+			lock ( pa.workserverslock_ ) ws = pa.workservers_.Last();
+			TcpClient server = ws.tcpclient_;
+			bool dropped = f_.onUI( () =>	// Petrel's UI thread is busy: the network thread finds the loss itself
+			{
+				od.client_.Close();
+				ws.thread_.Join( 10000 );
+				lock ( pa.workserverslock_ ) return !pa.workservers_.Contains( ws );
+			} );
+			Assert.True( dropped );
+			Assert.Throws<ObjectDisposedException>( () => server.GetStream() );
 		}
 
 		[Fact]
