@@ -369,14 +369,12 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	    }
 	    if ( sc.PolylineSetCount > 0)
 		addTreeInfo( collti, sc.PolylineSets );
-	    if ( sc.PointSetCount > 0 )
-		addTreeInfo( collti, sc.PointSets );
 	    if ( sc.WaveletCount > 0 )
 		addTreeInfo( collti, sc.Wavelets );
-	}
 
-	if ( collti != null && collti.Count > 0 )
-	    ti.Add( collti );
+	    if ( collti != null && collti.Count > 0 )
+		ti.Add( collti );
+	}
     }
 
 
@@ -484,8 +482,8 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
 	if ( coll.WaveletCount > 0 )
 	{
 	    foreach ( Wavelet wav in coll.Wavelets )
-		treeinfo.add( wav, wav.Name, false, Utils.ZDomain.getType(wav.Domain),
-			      wav.Domain.UnitMeasurement, SubTypes.NONE );
+		collti.add( wav, wav.Name, false, Utils.ZDomain.getType(wav.Domain),
+			    wav.Domain.UnitMeasurement, SubTypes.NONE );
 	}
     }
 

@@ -214,11 +214,11 @@ namespace galvoVan
                 coll.Add( seisroot );
 
             TreeInfo survcolls = PrjInfoWorkPackage.findLooseObjsOfType( 
-                seisproj_.SurveyCollections.GetType(), null );
+                typeof(SurveyCollection), null );
             TreeInfo seiscolls = PrjInfoWorkPackage.findLooseObjsOfType(
-                seisproj_.SeismicCollections.GetType(), null );
+                typeof(SeismicCollection), null );
             TreeInfo interpcolls = PrjInfoWorkPackage.findLooseObjsOfType(
-                seisproj_.InterpretationCollections.GetType(), null );
+                typeof(InterpretationCollection), null );
             if ( survcolls != null && survcolls.Count > 0 )
                 coll.Add( survcolls );
             else if ( seiscolls != null && seiscolls.Count > 0 )

@@ -346,7 +346,6 @@ namespace galvoVan
 		MarkerCollection mrkcoll = wellroot.CreateMarkerCollection( bh_.Name );
 		for ( int idx=0; idx<nms.Count; idx++ )
 		{
-		    mrkcoll.CreateFault();
 		    Slb.Ocean.Petrel.DomainObject.Well.Interface intf = mrkcoll.CreateInterface();
 		    ((Slb.Ocean.Petrel.DomainObject.Well.Surface)intf).Name = nms[idx];
 		    mrkcoll.CreateMarker( bh_, (Slb.Ocean.Petrel.DomainObject.Well.Surface)intf, dahs[idx] );

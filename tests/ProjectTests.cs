@@ -111,6 +111,7 @@ namespace galvoVan
 		{
 			SeismicCollection sc = survey( "Tree survey" );
 			f_.inSeismic( sp => sp.CreateWavelet( "Tree wavelet" ) );
+			Wavelet w = f_.inTransaction( sc, () => sc.CreateWavelet( "Survey wavelet" ) );
 			SeismicRoot sr = f_.onUI( () => SeismicRoot.Get( f_.project ) );
 			InterpretationCollection[] ics = f_.inTransaction( sr, () => new[] { "Root A", "Root B" }.Select( nm =>
 			{
@@ -122,7 +123,7 @@ namespace galvoVan
 			{
 				string tree = OD.ok( od.request( "INF ALL List`All" ) ).getString();
 				Assert.StartsWith( "`Project`NONE`" + f_.project.Name + "`", tree );
-				Assert.Contains( sc.Droid + "`SeismicCollection`NONE`Tree survey`N`NONE`NONE`Y`", tree );
+				Assert.Contains( sc.Droid + "`SeismicCollection`NONE`Tree survey`N`NONE`NONE`Y`1`" + w.Droid + "`Wavelet`", tree );
 				Assert.Contains( "`Wavelet`NONE`Tree wavelet`", tree );
 				foreach ( InterpretationCollection ic in ics )	// each with its own point set only
 					Assert.Matches( ic.Droid + "`InterpretationCollection`[A-Z]*`" + ic.Name + "`N`NONE`NONE`Y`1`", tree );
