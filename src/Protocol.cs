@@ -220,7 +220,7 @@ class FloatStepInterval : StepInterval<float>
 				    stop_ = avail.stop_;
 
 				int sz = Utils.Num.NINT( step_ / avail.step_ );
-				if ( sz == 0 ) sz = revd ? -1 : 1;
+				if ( sz == 0 ) sz = 1;
 				step_ = avail.step_ * sz;
 			    }
     override internal void getFrom( NetworkRequestPacket.Interpreter interp )

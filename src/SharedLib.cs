@@ -74,6 +74,8 @@ public class SharedLib
 	{
 	    if ( witherr_ )
 		Utils.UI.directUserError( "The specified location is not correct. Missing " + modulenm + ".dll at the specified location" );
+
+	    return false;
 	}
 
 	if ( !initModule(libpath) )
@@ -213,8 +215,7 @@ public class SharedLib
 	if ( path == null )
 	    return false;
 
-	setBinPathNDllDir( path );
-	return true;
+	return setBinPathNDllDir( path );
     }
 
 

@@ -5,6 +5,7 @@ namespace galvoVan
     using System.Diagnostics;
     using System.IO;
     using System.Text;
+    using System.Text.RegularExpressions;
 
     using Slb.Ocean.Core;
     using Slb.Ocean.Petrel;
@@ -179,8 +180,8 @@ namespace galvoVan
 		    if ( sb.Length > 0 )
 			sb.Append( ' ' );
 		    bool needquotes = arg.Length == 0 || arg.IndexOfAny( new char[] { ' ', '\t', '"' } ) >= 0;
-		    if ( needquotes )
-			sb.Append( '"' ).Append( arg.Replace("\"","\\\"") ).Append( '"' );
+		    if ( needquotes )	// backslashes before a quote, escaped or closing, are doubled
+			sb.Append( '"' ).Append( Regex.Replace( Regex.Replace( arg, @"(\\*)""", @"$1$1\""" ), @"(\\+)$", "$1$1" ) ).Append( '"' );
 		    else
 			sb.Append( arg );
 		}

@@ -182,7 +182,8 @@ namespace galvoVan
 			Assert.False( lib.isSurveyDataDir( s1 ) );
 			Assert.False( lib.createTempSurveyAndActivate( "New", tmp_ ) );
 			Assert.Empty( lib.getInstalledFeatures() );
-			Assert.Contains( "Failure to initialise", logged( () => Assert.False( lib.loadModule( "ODBind" ) ) ) );
+			Assert.EndsWith( "Missing ODBind.dll at the specified location\n", logged( () => Assert.False( lib.loadModule( "ODBind" ) ) ) );
+			Assert.False( lib.reInitInstDir( tmp_ ) );	// no libraries there
 			Assert.False( Directory.Exists( Path.Combine( tmp_, "New" ) ) );
 		}
 

@@ -161,6 +161,10 @@ namespace galvoVan
 				var cd = OD.ok( od.request( "REA SEI Cubedata`SeismicCube`" + cube.Droid + "`0`1000" ) );
 				Assert.Equal( new[] { 1, 106, 512 }, ints( cd, 3 ) );
 
+				FloatStepInterval up = new FloatStepInterval( 500, 0, -2 );	// upwards, finer than the cube
+				up.limitAvailable( new FloatStepInterval( 200, 224, 8 ) );
+				Assert.Equal( new[] { 224f, 200, -8 }, new[] { up.start_, up.stop_, up.step_ } );
+
 				double[] p0 = xyAt( 100, 500 ), p1 = xyAt( 110, 516 ), p2 = xyAt( 100, 516 );
 				string latt = "100`110`2`500`516`4`" + string.Join( "`", p0.Concat( p1 ).Concat( p2 ).Select( str ) );
 				start( od, "WRI SEI Data`SeismicCube`" + latt + "`D``200`224`8`1`Copy`" + cube.Droid );
