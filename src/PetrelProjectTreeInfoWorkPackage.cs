@@ -355,24 +355,19 @@ internal class PetrelProjectTreeInfoWorkPackage : PetrelProjectTreeWorkerPackage
     {
 	if ( seiscolls == null || ti == null ) return;
 
-	TreeInfo collti = null;
 	foreach ( var sc in seiscolls )
 	{
 	    if ( sc.SeismicCollections == null ) continue;
 
-	    collti = new TreeInfo( sc, sc.Name );
+	    TreeInfo collti = new TreeInfo( sc, sc.Name );
 	    if ( sc.PointSetCount > 0 )
-	    {
-		foreach ( PointSet ps in sc.PointSets )
-		    collti.add( ps, ps.Name, false, Utils.ZDomain.getType(ps.Domain),
-				       ps.Domain.UnitMeasurement, SubTypes.NONE );
-	    }
+		addTreeInfo( collti, sc.PointSets );
 	    if ( sc.PolylineSetCount > 0)
 		addTreeInfo( collti, sc.PolylineSets );
 	    if ( sc.WaveletCount > 0 )
 		addTreeInfo( collti, sc.Wavelets );
 
-	    if ( collti != null && collti.Count > 0 )
+	    if ( collti.Count > 0 )
 		ti.Add( collti );
 	}
     }
